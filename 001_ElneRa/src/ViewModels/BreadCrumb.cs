@@ -1,0 +1,16 @@
+namespace ElneRa.ViewModels
+{
+    public class BreadCrumb
+    {
+        public BreadCrumb(string v)
+        {
+            Value = v;
+        }
+
+        public string Value { get; set; }
+        /// <summary>
+        /// Not set by the constructor, so false until a caller sets it.
+        /// </summary>
+        public bool IsLast { get; set; }
+    }
+}

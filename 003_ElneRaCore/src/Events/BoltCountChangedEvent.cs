@@ -1,0 +1,9 @@
+using Prism.Events;
+
+namespace ElneRa.Core.Events
+{
+	/// <summary>
+	/// Payloadless Prism event; subscribers must re-read bolt counts themselves.
+	/// </summary>
+	public class BoltCountChangedEvent : PubSubEvent { }
+}

@@ -1,0 +1,11 @@
+using Prism.Events;
+
+namespace ElneRa.Core.Events
+{
+    /// <summary>
+    /// Payloadless Prism event; ShowBreadcrumbEvent is the one carrying BreadCrumbInfo.
+    /// </summary>
+    public class HideBreadcrumbEvent : PubSubEvent
+    {
+    }
+}
