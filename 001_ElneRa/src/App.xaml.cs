@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Windows;
 using System.Windows.Threading;
 using AutoMapper;
@@ -9,13 +10,16 @@ using ElneRa.Core.Hardware.Max2;
 using ElneRa.Core.Models;
 using ElneRa.Core.Repositories;
 using ElneRa.Core.Services;
+using ElneRa.Core.Services.Audit;
 using ElneRa.Home;
 using ElneRa.Measuring;
+using ElneRa.Papertrail;
 using ElneRa.Projects;
 using ElneRa.Settings;
 using ElneRa.Sync;
 using ElneRa.Views;
 using CommonServiceLocator;
+using Microsoft.Extensions.Logging;
 using Prism.DryIoc;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -37,6 +41,8 @@ namespace ElneRa
         public App()
         {
             Dispatcher.UnhandledException += OnDispatcherUnhandledException;
+            // DotNetZip reads and writes entry names in IBM437, which .NET only has through this provider.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             // logs5.papertrailapp.com:39645
             try
             {
@@ -97,9 +103,20 @@ namespace ElneRa
                 containerRegistry.RegisterSingleton<IAuthService, AuthService>();
                 containerRegistry.RegisterSingleton<IApiService, ApiService>();
                 containerRegistry.RegisterSingleton<IBoltAlertService, BoltAlertService>();
-                containerRegistry.RegisterSingleton<IAuditInfoService, AuditInfoService>();
+                containerRegistry.RegisterSingleton<Core.Services.IAuditInfoService, AuditInfoService>();
+                containerRegistry.RegisterSingleton<IActiveSensorService, ActiveSensorService>();
+                containerRegistry.RegisterSingleton<ICalibrationService, CalibrationService>();
+                containerRegistry.RegisterSingleton<ISensorRepository, SensorRepository>();
+                containerRegistry.RegisterSingleton<IRodRepository, RodRepository>();
+                containerRegistry.RegisterSingleton<IRecycleService, RecycleService>();
                 containerRegistry.RegisterSingleton<ICameraService, CameraService>();
                 containerRegistry.RegisterSingleton<ISyncHelper, SyncHelper>();
+
+                // Services that take an ILogger<T> get one that writes to Papertrail.
+                var loggerFactory = LoggerFactory.Create(_ => { });
+                loggerFactory.AddLoggerPapertrail(new PapertrailSetting { Host = "logs5.papertrailapp.com", Port = 39645 });
+                containerRegistry.RegisterInstance(loggerFactory);
+                containerRegistry.Register(typeof(ILogger<>), typeof(Logger<>));
             }
             catch (Exception e)
             {

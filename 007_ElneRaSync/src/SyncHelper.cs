@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using ElneRa.Core;
 using ElneRa.Core.Cloud;
 using ElneRa.Core.Services;
+using Bolt = ElneRa.Core.Models.Bolt;
+using Elongation = ElneRa.Core.Models.Elongation;
 
 namespace ElneRa.Sync
 {

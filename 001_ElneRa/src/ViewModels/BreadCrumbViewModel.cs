@@ -5,7 +5,6 @@ using ElneRa.Core;
 using ElneRa.Core.Events;
 using ElneRa.Core.Models;
 using ElneRa.Core.Services;
-using ElneRa.Home.Models;
 using Prism.Events;
 using Prism.Mvvm;
 using Prism.Regions;
@@ -65,7 +64,7 @@ namespace ElneRa.ViewModels
                 temp.Add(new BreadCrumb(parentGroup.LevelName));
                 temp.AddRange(parentGroup.Ancestors.Select(projectGroup => new BreadCrumb(projectGroup.LevelName)));
 
-                var last = _projectsService.GetProjectFromId(obj.Bolt.ParentGroupReference);
+                var last = _projectsService.GetProjectFromId(obj.Bolt.ProjectReference);
                 if (last != null)
                 {
                     temp.Add(new BreadCrumb(last.ProjectName));

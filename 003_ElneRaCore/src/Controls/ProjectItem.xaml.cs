@@ -2,6 +2,7 @@ using ElneRa.Core.Events;
 using Prism.Events;
 using System.Windows;
 using System.Windows.Controls;
+using CommonServiceLocator;
 
 namespace ElneRa.Core.Controls
 {
@@ -10,12 +11,16 @@ namespace ElneRa.Core.Controls
     /// </summary>
     public partial class ProjectItem : UserControl
     {
-        /// <summary>
-        /// Plain view; the code-behind only loads its XAML.
-        /// </summary>
         public ProjectItem()
         {
             InitializeComponent();
+        }
+
+        private void ProjectSelected(object sender, RoutedEventArgs e)
+        {
+            var eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
+            // The DataContext must be a Project, as in the project list's item template.
+            eventAggregator.GetEvent<ProjectSelectedEvent>().Publish((Models.Project)DataContext);
         }
     }
 }

@@ -33,7 +33,19 @@ namespace ElneRa.Core.Models
 		[System.ComponentModel.Description("M64")]
 		M64,
 		[System.ComponentModel.Description("M72")]
-		M72
+		M72,
+		M14,
+		M18,
+		M22,
+		M27,
+		M33,
+		M39,
+		M45,
+		M52,
+		M60,
+		M80,
+		M90,
+		M100
 	}
     /// <summary>
     /// Follows the same pattern: NotSelected is 0 and its description is the prompt.

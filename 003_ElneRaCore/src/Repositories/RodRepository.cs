@@ -73,7 +73,7 @@ namespace ElneRa.Core.Repositories
         private const string Key = @"<zip-password>";
 
 
-        private const string conString = @"DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+        private const string conString = @"UseDevelopmentStorage=true";
 
         #region External
 

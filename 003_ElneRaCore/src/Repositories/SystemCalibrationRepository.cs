@@ -24,7 +24,7 @@ namespace ElneRa.Core.Repositories
         private readonly CloudTableClient _cloudTableClient;
         private readonly CloudTable _table;
 
-        const string conString = @"DefaultEndpointsProtocol=https;AccountName=<storage-account-name>;AccountKey=<storage-account-key>;EndpointSuffix=core.windows.net";
+        const string conString = @"UseDevelopmentStorage=true";
 
         #region Cloud
         private const string fileNameCloud = @"SystemCalibrationCloud.zip";

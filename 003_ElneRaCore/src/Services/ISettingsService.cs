@@ -27,6 +27,10 @@ namespace ElneRa.Core.Services
         string TempMode { get; set; }
         bool IgnoreQuality { get; set; }
         /// <summary>
+        /// Days a sensor calibration stays valid.
+        /// </summary>
+        int CalibrationValidity { get; set; }
+        /// <summary>
         /// Read-only, so it cannot be changed through this interface; the same holds for the
         /// endpoint, device id and sync flag below.
         /// </summary>

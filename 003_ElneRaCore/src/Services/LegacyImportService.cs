@@ -8,11 +8,6 @@ using System.Windows;
 
 namespace ElneRa.Core.Services
 {
-	public interface ILegacyImportService
-	{
-		ImportResult Load(IEnumerable<string> fileNames);
-	}
-
 	public class LegacyImportService : ILegacyImportService
 	{
 		private readonly IProjectsService _projectsService;

@@ -21,7 +21,7 @@ namespace ElneRa.Core.Services
 		private const string fileName = "premeasurements.zip";
 		private const string fileNameArchived = "archivedpremeasurements.zip";
 		private const string Key = "ZIP_KEY_PLACEHOLDER";
-		private const string conString = "DefaultEndpointsProtocol=https;AccountName=STORAGE_ACCOUNT_PLACEHOLDER;AccountKey=STORAGE_ACCOUNT_KEY_PLACEHOLDER;EndpointSuffix=core.windows.net";
+		private const string conString = "UseDevelopmentStorage=true";
 		private const string conStringTest = "DefaultEndpointsProtocol=https;AccountName=STORAGE_ACCOUNT_TEST_PLACEHOLDER;AccountKey=STORAGE_ACCOUNT_TEST_KEY_PLACEHOLDER;EndpointSuffix=core.windows.net";
 		public const string PartitionKey = "notused";
 
@@ -36,6 +36,9 @@ namespace ElneRa.Core.Services
 
 		public IEnumerable<string> GetKeysInExternalRepo()
 		{
+			// The first call of a sync; a new storage account (or the local emulator) has no tables yet.
+			_tableClientPremeasurement.CreateIfNotExists();
+			_tableClientPremeasurementArchive.CreateIfNotExists();
 			var tableEntities = _tableClientPremeasurement.Query<TableEntity>("PartitionKey eq 'notused'");
 			return tableEntities.Select(qEntity => qEntity.RowKey).ToList();
 		}

@@ -97,9 +97,9 @@ namespace ElneRa.Core.Services
                 csv.WriteField(bolt.ApxLength);
                 csv.WriteField(bolt.Flange);
                 csv.WriteField(bolt.NrWashers);
-                // A None size or type is written as an empty cell rather than its description.
-                csv.WriteField(bolt.BoltSize == BoltSize.None ? "" : bolt.BoltSize.Description());
-                csv.WriteField(bolt.BoltType == BoltType.None ? "" : bolt.BoltType.Description());
+                // An unselected size or type is written as an empty cell rather than its description.
+                csv.WriteField(bolt.BoltSize == BoltSizes.NotSelected ? "" : bolt.BoltSize.Description());
+                csv.WriteField(bolt.BoltType == BoltTypes.NotSelected ? "" : bolt.BoltType.Description());
                 
                 // Oldest measurement first, so slot 0 is the earliest date.
                 foreach (var elongation in bolt.Elongations.OrderBy(e => e.Date))

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Threading;
-using ElneRa.Core.Enums;
 using ElneRa.Core.Events;
 using ElneRa.Core.Hardware;
 using Prism.Events;

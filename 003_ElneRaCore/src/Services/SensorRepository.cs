@@ -148,7 +148,7 @@ namespace ElneRa.Core.Services
 
         private const string fileNameCloud = "sensorsCloud.zip";
         const string KeyCloud = "<ZIP_PASSWORD>";
-        const string conString = "DefaultEndpointsProtocol=https;AccountName=<STORAGE_ACCOUNT_NAME>;AccountKey=<STORAGE_ACCOUNT_KEY>;EndpointSuffix=core.windows.net";
+        const string conString = "UseDevelopmentStorage=true";
 
         public void UpdateCloudSensors(List<Sensor> sensors)
         {

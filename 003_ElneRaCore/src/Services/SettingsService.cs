@@ -454,6 +454,30 @@ namespace ElneRa.Core.Services
 			}
 		}
 
+		public int CalibrationValidity
+		{
+			get
+			{
+				var settings = SettingsGroups.Single(s => s.Id == SettingGroupNames.System);
+
+				if (settings.Data.ContainsKey(nameof(CalibrationValidity)))
+				{
+					return Convert.ToInt32(settings.Data[nameof(CalibrationValidity)], CultureInfo.InvariantCulture);
+				}
+				else
+				{
+					settings.Data.Add(nameof(CalibrationValidity), "30");
+
+					return 30;
+				}
+			}
+
+			set
+			{
+				SettingsGroups.Single(s => s.Id == SettingGroupNames.System).Data[nameof(CalibrationValidity)] = value;
+			}
+		}
+
 		public Max2Unit Unit
 		{
 			get 

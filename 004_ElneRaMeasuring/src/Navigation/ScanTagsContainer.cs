@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ElneRa.Core.Models;
-using ElneRa.Core.Utilities;
 namespace ElneRa.Measuring.Navigation
 {
     public class ScanTagsContainer : INavigationPayload

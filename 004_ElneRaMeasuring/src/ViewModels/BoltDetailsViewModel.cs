@@ -128,8 +128,6 @@ namespace ElneRa.Measuring.ViewModels
         {
             if (SelectedMeasurement != null)
             {
-                // Removing a reading changes the bolt's data directly; nothing here asks the
-                // projects service to store it.
                 bolt.Elongations.Remove(SelectedMeasurement);
                 SelectedMeasurement = null;
 
@@ -143,6 +141,7 @@ namespace ElneRa.Measuring.ViewModels
                 SelectedReference = null;
             }
 
+            _projectsService.SaveAll();
             // Raised so bindings re-read the bolt's altered Elongations.
             RaisePropertyChanged("Bolt");
             CanDelete = false;

@@ -679,7 +679,7 @@ namespace ElneRa.Measuring.ViewModels
         }
 
         /// <summary>
-        /// Leaves the camera without saving a photo. No CaptureDoneEvent is published from here.
+        /// Ends the preview: the camera's stop runs StopCapture, which saves the last frame shown.
         /// </summary>
         private void RaiseExitTakePicture()
         {
@@ -749,7 +749,7 @@ namespace ElneRa.Measuring.ViewModels
                     {
                         BoltInView.AddReferenceGraph(thread.Reference);
                     }
-                    BoltInView.AddElongation(Length, thread.Graph, Correlation, BoltInView.Gain, BoltInView.Delay, BoltInView.Range, Temperature, thread.Overlay.Value, _auditInfoService.AuditString);
+                    BoltInView.AddElongation(Length, thread.Graph, Correlation, BoltInView.Gain, BoltInView.Delay, BoltInView.Range, Temperature, thread.Overlay, _auditInfoService.AuditString);
                     // The version is raised before saving so the stored project carries the new
                     // version.
                     if (Project != null) Project.Version++;
@@ -832,7 +832,7 @@ namespace ElneRa.Measuring.ViewModels
 
             var r = new TextOptions(font) { Dpi = 72, KerningMode = KerningMode.Standard };
             var text = $"{BoltInView.BoltDisplayName} {DateTime.Now:f} {BoltInView.Tag}";
-            var rect = TextMeasurer.Measure(text, r);
+            var rect = TextMeasurer.MeasureSize(text, r);
 
             // The WPF frame is encoded to JPEG bytes so ImageSharp can load and label it.
             byte[] data;
@@ -882,11 +882,12 @@ namespace ElneRa.Measuring.ViewModels
 
         private void CaptureIsZeroDialogCallback(IDialogResult obj)
         {
-            if (obj.Result == ButtonResult.Yes)
+            if (obj.Result == ButtonResult.OK)
             {
-                // Yes finishes with a fresh, empty CaptureResult. Any other answer starts a new
-                // measuring thread.
-                _eventAggregator.GetEvent<CaptureDoneEvent>().Publish(new CaptureResult());
+                // OK finishes with a fresh, empty CaptureResult (a pre-measure leaves as Cancel
+                // does). Any other answer starts a new measuring thread.
+                if (PreMeasureCode != null) RaiseCancelCommand();
+                else _eventAggregator.GetEvent<CaptureDoneEvent>().Publish(new CaptureResult());
             }
             else
                 StartThread();
@@ -907,10 +908,8 @@ namespace ElneRa.Measuring.ViewModels
 
             _captureResult = new CaptureResult();
 
-            if (container.PreMeasureCode != null)
-            {
-                PreMeasureCode = container.PreMeasureCode;
-            }
+            // The view model is reused, so a code from an earlier pre-measure must not stay.
+            PreMeasureCode = container.PreMeasureCode;
 
             if (container.Measurement != null)
             {
@@ -979,17 +978,6 @@ namespace ElneRa.Measuring.ViewModels
         {
             _max2Thread = new Max2Thread(BoltInView, _max2Serial, _settingsService.Unit);
 
-            // A zero gain on the bolt means none was stored yet, so the default from settings is
-            // used.
-            if (BoltInView.Gain != 0.0)
-            {
-                _max2Thread.SetGain(BoltInView.Gain);
-            }
-            else
-            {
-                _max2Thread.SetGain(_settingsService.DefaultGain);
-            }
-
             _max2Thread.ProgressChanged += UpdateFromMax2;
             _max2Thread.RunWorkerCompleted += Max2ThreadCompleted;
             // A false return means the device could not be reached. The event handlers stay
@@ -997,6 +985,17 @@ namespace ElneRa.Measuring.ViewModels
             if (!_max2Thread.Run())
             {
                 Max2Message = "Failed to connect to the MAX II Ultrasonic Bolt Monitor";
+            }
+
+            // Set after Run, whose read-back of the device's parameters would replace it. A zero
+            // gain on the bolt means none was stored yet, so the default from settings is used.
+            if (BoltInView.Gain != 0.0)
+            {
+                _max2Thread.SetGain(BoltInView.Gain);
+            }
+            else
+            {
+                _max2Thread.SetGain(_settingsService.DefaultGain);
             }
         }
 
@@ -1032,7 +1031,8 @@ namespace ElneRa.Measuring.ViewModels
             ViewOnly = false;
             BoltInView = container.Bolt;
             ParentGroup = container.ProjectGroup;
-            Project = _projectsService.GetProjectFromId(ParentGroup.ProjectReference);
+            // A pre-measure has no group and no project; a project's list sends its project.
+            Project = ParentGroup == null ? container.Project : _projectsService.GetProjectFromId(ParentGroup.ProjectReference);
             BoltName = BoltInView.BoltDisplayName;
             BoltLastMeasurement = BoltInView.LastMeasurementTime;
             // Comments are offered only once the bolt has a reference, and never in the
@@ -1083,7 +1083,7 @@ namespace ElneRa.Measuring.ViewModels
                 double c = BoltInView.SpringConstantParsed;
                 if (c == 0.0)
                 {
-                    if (ParentGroup.SpringConstant > 0f)
+                    if (ParentGroup?.SpringConstant > 0f)
                     {
                         c = ParentGroup.SpringConstant;
                     }
@@ -1104,7 +1104,7 @@ namespace ElneRa.Measuring.ViewModels
                     // Limits apply only when both are positive. At or above max is High, min up to
                     // max is Ok, and below min is Low. With min 50 and max 80: 80 is High, 50 is
                     // Ok, 49.9 is Low.
-                    if (ParentGroup.MaxPretensionForce > 0f && ParentGroup.MinPretensionForce > 0f)
+                    if (ParentGroup?.MaxPretensionForce > 0f && ParentGroup.MinPretensionForce > 0f)
                     {
                         if (SpringConstantCalculated >= ParentGroup.MaxPretensionForce)
                         {

@@ -169,14 +169,13 @@ namespace ElneRa.Measuring.ViewModels
         if (_scanForMeasure && !string.IsNullOrEmpty(c.CodeForMeasurement))
         {
           _lastBoltSentToCapture = _projectsService.GetBoltFromTagId(c.CodeForMeasurement);
-          // A tag from another group is refused and the view stays put. GetBoltFromTagId is
-          // assumed to return a bolt here.
-          if (_lastBoltSentToCapture.ParentGroupReference != ProjectGroup.Id)
+          // A tag of no bolt, or of a bolt not in this list, is refused and the view stays put.
+          if (!Bolts.Contains(_lastBoltSentToCapture))
           {
             Logger.Log("Scanned tag for different bolt group");
-            Logger.Log($"bolt.ParentGroupReference: {_lastBoltSentToCapture.ParentGroupReference}");
-            Logger.Log($"ProjectGroup.Id: {ProjectGroup.Id}");
-            Logger.Log("ProjectGroup.Tag: " + _lastBoltSentToCapture.Tag);
+            Logger.Log($"bolt.ParentGroupReference: {_lastBoltSentToCapture?.ParentGroupReference}");
+            Logger.Log($"ProjectGroup.Id: {ProjectGroup?.Id}");
+            Logger.Log("ProjectGroup.Tag: " + c.CodeForMeasurement);
             DialogParameters p = new DialogParameters();
             p.Add("Text", "The scanned tag belongs to a bolt group");
             _dialogService.ShowDialog("ErrorDialog", p, null);
@@ -192,12 +191,15 @@ namespace ElneRa.Measuring.ViewModels
         }
         else if (c.Project != null)
         {
+          // The view model is reused: a project's list must not keep an earlier group's bolts.
+          ProjectGroup = null;
           Project = c.Project;
           ProjectName = Project.ProjectName;
           ProjectDescription = Project.ProjectDescription;
         } 
         else
         {
+            Project = null;
             ProjectGroup = c.ProjectGroup;
             if (ProjectGroup != null)
             {
@@ -350,15 +352,16 @@ namespace ElneRa.Measuring.ViewModels
         // while SelectedBolt.Tag still holds it.
         _premeasureRepository.UndoUsedBolt(SelectedBolt.Tag);
         SelectedBolt.DeleteData();
+        _projectsService.SaveAll();
         RaisePropertyChanged("CanTagAll");
       }
     }
 
     private void RaiseRetagCommand()
     {
-      ScanTagsContainer container = new ScanTagsContainer { RetagBolt = SelectedBolt, RetagProjectId = ProjectGroup.ProjectReference };
-      // The old tag is kept so that OnNavigatedTo can report the change on return. ProjectGroup
-      // and SelectedBolt must not be null here.
+      ScanTagsContainer container = new ScanTagsContainer { RetagBolt = SelectedBolt, RetagProjectId = ProjectGroup?.ProjectReference ?? Project.Id };
+      // The old tag is kept so that OnNavigatedTo can report the change on return. SelectedBolt
+      // must not be null here.
       _weAreRetagging = SelectedBolt.Tag;
       ApplicationCommands.PopUpCommand.Execute(new Tuple<string, INavigationPayload>("ScanTagView", container));
       Exit();

@@ -273,9 +273,9 @@ namespace ElneRa.Measuring.ViewModels
             CurrentBolt.Tag = code;
             Bolt premeasureBoltCopy = premeasureBolt.Clone();
             if (premeasureBoltCopy.Id == Guid.Empty) CurrentBolt.Id = Guid.NewGuid();
-            if (CurrentBolt.BoltSize == BoltSizes.None) CurrentBolt.BoltSize = premeasureBoltCopy.BoltSize;
-            if (CurrentBolt.BoltType == BoltTypes.None) CurrentBolt.BoltType = premeasureBoltCopy.BoltType;
-            if (CurrentBolt.Material == Materials.None) CurrentBolt.Material = premeasureBoltCopy.Material;
+            if (CurrentBolt.BoltSize == BoltSizes.NotSelected) CurrentBolt.BoltSize = premeasureBoltCopy.BoltSize;
+            if (CurrentBolt.BoltType == BoltTypes.NotSelected) CurrentBolt.BoltType = premeasureBoltCopy.BoltType;
+            if (CurrentBolt.Material == Materials.NotSelected) CurrentBolt.Material = premeasureBoltCopy.Material;
             CurrentBolt.ApxLength = premeasureBoltCopy.ApxLength;
 
             if (string.IsNullOrWhiteSpace(CurrentBolt.Flange)) CurrentBolt.Flange = premeasureBoltCopy.Flange;
@@ -325,6 +325,8 @@ namespace ElneRa.Measuring.ViewModels
         private void RaiseBackCommand()
         {
             _codeForMeasurement = null;
+            // Tags given before leaving early are kept; a full round saves when the last is given.
+            _projectsService.SaveAll();
             Exit();
         }
 
@@ -387,7 +389,8 @@ namespace ElneRa.Measuring.ViewModels
 
         /// <summary>
         /// Subscriptions are made on every arrival and the tag subscription is removed in Exit.
-        /// _returnToGroup is cleared so a previous visit's group is not reused.
+        /// _returnToGroup and the code are cleared so a previous visit's group or measure scan is not
+        /// reused.
         /// </summary>
         public override void OnNavigatedTo(NavigationContext navigationContext)
         {
@@ -396,6 +399,7 @@ namespace ElneRa.Measuring.ViewModels
                 .Subscribe(TagReceivedEventHandler);
             _eventAggregator.GetEvent<CouldNotConnectRFIDEvent>().Subscribe(RaiseCouldNotConnectRFIDEvent);
             _returnToGroup = null;
+            _codeForMeasurement = null;
             ScanTagsContainer scanTagsContainer = navigationContext.Parameters[NavigationParameterNames.Payload] as ScanTagsContainer;
             // A missing or wrongly typed payload throws here, after the subscriptions above are
             // already made.

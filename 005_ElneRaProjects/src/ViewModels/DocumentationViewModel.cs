@@ -21,7 +21,7 @@ namespace ElneRa.Projects.ViewModels
     {
       // The back command pops up "ProjectView" with the source project, marked as a return.
       // "ProjectsView" is passed as the page behind it.
-      var parameters = new Tuple<string, INavigationPayload>("ProjectView", new ProjectViewNavigationContainer(_sourceProject, returnToLastPage: true, "ProjectsView")
+      var parameters = new Tuple<string, INavigationPayload>("ProjectView", new ProjectViewNavigationContainer(_sourceProject, canEdit: true, "ProjectsView")
       {
         IsReturn = true
       });

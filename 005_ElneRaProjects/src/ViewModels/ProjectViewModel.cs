@@ -19,7 +19,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.IO;
-using ElneRa.Core.Helper;
 
 namespace ElneRa.Projects.ViewModels
 {
@@ -41,8 +40,8 @@ namespace ElneRa.Projects.ViewModels
 
         private bool _canEdit;
         /// <summary>
-        /// JSON snapshot of MainGroups taken on navigation. Cancel compares against it to decide
-        /// whether to ask before leaving.
+        /// JSON snapshot of MainGroups taken on navigation and on save. Cancel compares against it
+        /// to decide whether to ask before leaving.
         /// </summary>
         private string OldGroupsSerialized { get; set; }
         public bool CanEdit
@@ -174,7 +173,7 @@ namespace ElneRa.Projects.ViewModels
 			projectGroup.ShowChildren = false;
             // Only deselecting a top-level group brings back the main-group add button.
             // Deselecting a subgroup leaves it hidden.
-            if (projectGroup.ParentReference == Guid.Empty)
+            if (projectGroup.ParentReference.GetValueOrDefault() == Guid.Empty)
             {
                 ShowAddingNewProjectMainGroupButton = true;
             }
@@ -232,7 +231,7 @@ namespace ElneRa.Projects.ViewModels
 		private void DeleteGroupEventHandler(ProjectGroup projectGroup)
 		{
 			var parentGroup = ThisProject.MaingroupDescendants.SingleOrDefault(g => g.Id == projectGroup.ParentReference);
-			parentGroup.Children.Remove(projectGroup);
+			(parentGroup?.Children ?? ThisProject.MainGroups).Remove(projectGroup);
 			// The version is raised before saving. The view is then reopened with the same project
 			// to show the shortened tree.
 			ThisProject.Version++;
@@ -320,11 +319,12 @@ namespace ElneRa.Projects.ViewModels
 		private void RaiseSaveProjectCommand()
 		{
 			ThisProject.Saved = true;
-			// A new project is only added to the service list here. An existing one gets its
+			// A new project is added to the service list and saved. An existing one gets its
 			// version raised, is saved, and is confirmed by a dialog.
 			if( !_projectsService.Projects.Any(p => p.Id ==  ThisProject.Id) )
 			{
 				_projectsService.Projects.Add(ThisProject);
+				_projectsService.SaveAll();
 			}
 			else
 			{
@@ -336,6 +336,8 @@ namespace ElneRa.Projects.ViewModels
                 };
                 _dialogService.ShowDialog("InfoDialog", parameters, null);
 			}
+			// Closing after a save does not ask again.
+			OldGroupsSerialized = JsonConvert.SerializeObject(ThisProject.MainGroups);
 			// Clears selection and import state but keeps the project open.
 			SoftExit();
         }

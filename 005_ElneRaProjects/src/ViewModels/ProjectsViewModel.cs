@@ -22,8 +22,7 @@ namespace ElneRa.Projects.ViewModels
     using System.Reflection;
 
     /// <summary>
-    /// Screen model for the project list. Deletes and imports call SaveAll at once. Duplicates are
-    /// only added to the service's list.
+    /// Screen model for the project list. Deletes, imports and duplicates call SaveAll at once.
     /// </summary>
     public class ProjectsViewModel : ViewModelBase
     {
@@ -33,6 +32,7 @@ namespace ElneRa.Projects.ViewModels
         private readonly IReportingService _reportingService;
         private readonly IPremeasureRepository _premeasureRepository;
         private readonly QrCodeHandlerService _qrCodeHandlerService;
+        private readonly ICameraService _cameraService;
 
         private string _ProjectsLabel;
         private ObservableCollection<Project> _projects;
@@ -104,6 +104,7 @@ namespace ElneRa.Projects.ViewModels
             _dialogService = dialogService;
             _reportingService = reportingService;
             _premeasureRepository = premeasureRepository;
+            _cameraService = cameraService;
             ProjectsLabel = "Projects";
             // A selection made elsewhere reaches this screen through the event, so the commands
             // act on the latest selected project.
@@ -222,6 +223,7 @@ namespace ElneRa.Projects.ViewModels
             }
 
             _projectsService.Projects.Add(ng);
+            _projectsService.SaveAll();
         }
 
         private void RaiseReportCommand(string filePath)
@@ -294,7 +296,9 @@ namespace ElneRa.Projects.ViewModels
 
         private void ExtQrCommand()
         {
-            StopQRScanning();
+            // A running camera calls StopQRScanning itself once stopped.
+            _cameraService.Stop();
+            if (DoingQRScan) StopQRScanning();
         }
 
         private void RaiseNewProjectCommand()

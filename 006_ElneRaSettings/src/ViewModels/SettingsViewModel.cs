@@ -483,8 +483,9 @@ namespace ElneRa.Settings.ViewModels
 
         /// <summary>
         /// The command carries a {0} placeholder for arg and ends in CR LF. The message box appears
-        /// only when the port is not open and a new connection also fails. Any exception from the
-        /// exchange is swallowed and returned as false with no message.
+        /// only when the port is not open and a new connection also fails. A command the gauge
+        /// refuses (NG) or leaves unanswered, and any exception from the exchange, return false
+        /// with no message.
         /// </summary>
         public bool UpdateMax2(string command, string arg)
         {
@@ -498,13 +499,12 @@ namespace ElneRa.Settings.ViewModels
             }
             try
             {
-                _max2Serial.ReadString(command,arg);
+                return _max2Serial.ReadString(command,arg) != null;
             }
             catch(Exception)
             {
                 return false;
             }
-            return true;
         }
         private int _ScanTimeoutInSeconds;
 
@@ -582,7 +582,8 @@ namespace ElneRa.Settings.ViewModels
 
         private void RaiseGoToUpdates()
         {
-            Process.Start(new ProcessStartInfo("https://updates.example/public/"));
+            // The shell opens the address in the browser; .NET starts it as a program otherwise.
+            Process.Start(new ProcessStartInfo("https://updates.example/public/") { UseShellExecute = true });
         }
 
         public SettingsViewModel(IApplicationCommands applicationCommands,ISettingsService settingsService, IStartUpService startUpService, IMax2Serial max2Serial, ILegacyImportService legacyImportService) : base(applicationCommands)

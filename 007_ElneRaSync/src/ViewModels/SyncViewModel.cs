@@ -4,7 +4,6 @@ using ElneRa.Core.Cloud;
 using ElneRa.Core.Events;
 using ElneRa.Core.Models;
 using ElneRa.Core.Services;
-using ElneRa.Sync.Extensions;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
@@ -134,9 +133,8 @@ namespace ElneRa.Sync.ViewModels
         }
 
         /// <summary>
-        /// Filled from several Task.Run workers at once, hence a concurrent bag; it is never
-        /// cleared here, so projects from an earlier download on this instance are added again on
-        /// the next one.
+        /// Filled from several Task.Run workers at once, hence a concurrent bag; emptied when a
+        /// download starts, so an earlier download on this instance is not added again.
         /// </summary>
         ConcurrentBag<Core.Models.Project> _downloads = new ConcurrentBag<Core.Models.Project>();
 
@@ -378,6 +376,7 @@ namespace ElneRa.Sync.ViewModels
         {
             try
             {
+                _downloads.Clear();
                 // Conflict and Server projects are both removed locally and then fetched again, so
                 // on a conflict the server copy replaces the local one.
                 var toDownload = Assessments.Where(a => a.State == State.Conflict || a.State == State.Server).Select(p => p.ProjectId).ToArray();

@@ -170,6 +170,7 @@ namespace ElneRa.Home.ViewModels
                     dialogParams.Add("Text", "The scanned tag is already there");
                     _dialogService.ShowDialog("ErrorDialog", dialogParams, null); 
                     Reset(clone);
+                    _scanTagService.StartScan();
                     return;
                 }
 

@@ -49,5 +49,10 @@ namespace ElneRa.Core.Hardware.Max2
 
         // Local command to prepare the MAX2 device for communication
         bool ConnectToMax2();
+
+        /// <summary>
+        /// Sends the sensor's calibration zero; a null zero sends nothing.
+        /// </summary>
+        void SetZeroFromCalibration(double? zero);
     }
 }

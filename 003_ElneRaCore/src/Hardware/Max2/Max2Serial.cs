@@ -47,6 +47,8 @@ namespace ElneRa.Core.Hardware.Max2
 
         public bool Open()
         {
+            // No saved port (a fresh install) leaves Port null; Command and Request then fail.
+            if (Port == null && string.IsNullOrEmpty(_settingsService.Max2ComPort)) { return false; }
             // TryOpen assigns Port before it calls Open again, so Port is non-null from here on.
             if (Port == null) { TryOpen(_settingsService.Max2ComPort); }
             // An already open port still drops stale bytes, so the next reply is not mixed with
@@ -94,7 +96,7 @@ namespace ElneRa.Core.Hardware.Max2
 
         public bool? Command(string command, long timeout = 1000)
         {
-            if (!Port.IsOpen)
+            if (Port?.IsOpen != true)
             {
                 return false;
             }
@@ -128,7 +130,7 @@ namespace ElneRa.Core.Hardware.Max2
 
         public byte[] Request(string command, int bytes = 0)
         {
-            if (!Port.IsOpen)
+            if (Port?.IsOpen != true)
             {
                 return null;
             }
@@ -289,7 +291,7 @@ namespace ElneRa.Core.Hardware.Max2
 
         public bool WriteReference(byte[] reference)
         {
-            if (!Port.IsOpen)
+            if (Port?.IsOpen != true)
             {
                 return false;
             }
@@ -378,6 +380,14 @@ namespace ElneRa.Core.Hardware.Max2
             }
         }
 
+        public void SetZeroFromCalibration(double? zero)
+        {
+            if (zero == null || !Open()) { return; }
+            Command(Max2Commands.CALZERO_N, zero.Value);
+            // Closed again, as Max2Thread leaves it, so the next ConnectToMax2 can open the port.
+            Close();
+        }
+
         public bool? SelectLog(string folder, string file)
         {
             try
@@ -436,6 +446,8 @@ namespace ElneRa.Core.Hardware.Max2
 
         private bool TryOpen(string comPort)
         {
+            // A port left open by an earlier exchange would block opening the same port again.
+            Close();
             Port = new SerialPort(comPort, BaudRate, Parity, DataBits, StopBits)
             {
                 Handshake = Handshake.None,

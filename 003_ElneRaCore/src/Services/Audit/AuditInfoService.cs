@@ -8,7 +8,7 @@ namespace ElneRa.Core.Services.Audit
     /// <summary>
     /// Builds the comma-separated audit string and turns stored audit strings back into AuditInfo.
     /// </summary>
-    public class AuditInfoService : IAuditInfoService
+    public class AuditInfoService : IAuditInfoService, Services.IAuditInfoService
     {
         /// <summary>
         /// Identity singleton from the client currently logged in.

@@ -1,0 +1,9 @@
+namespace ElneRa.Core.Models
+{
+    /// <summary>
+    /// Marks what may travel as NavigationParameterNames.Payload.
+    /// </summary>
+    public interface INavigationPayload
+    {
+    }
+}
