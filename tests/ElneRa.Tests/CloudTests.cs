@@ -103,7 +103,7 @@ namespace ElneRa.Tests
         private (ApiService, AuthService) Client()
         {
             var events = new EventAggregator();
-            var settings = new Settings(_cloud.Address);
+            var settings = new TestSettings { ApiEndpoint = _cloud.Address };
             var api = new ApiService(settings, events);
             return (api, new AuthService(api, settings, events));
         }
@@ -131,40 +131,6 @@ namespace ElneRa.Tests
             };
         }
 
-        /// <summary>
-        /// SettingsService itself can't load here (it names MessageBox).
-        /// </summary>
-        private sealed class Settings : ISettingsService
-        {
-            public Settings(string apiEndpoint)
-            {
-                ApiEndpoint = apiEndpoint;
-            }
-
-            public string ApiEndpoint { get; }
-            public int ScanTimeoutInSeconds { get; set; }
-            public List<SettingsGroup> SettingsGroups { get; } = new List<SettingsGroup>();
-            public Max2Unit Unit { get; set; }
-            public double DefaultGain { get; set; }
-            public double CaptureThreshold { get; set; }
-            public string Max2ComPort { get; set; }
-            public double Velocity { get; set; }
-            public double StressFtc { get; set; }
-            public double TempCoef { get; set; }
-            public string Pulse { get; set; }
-            public string PulseVoltage { get; set; }
-            public string Damping { get; set; }
-            public double GainStep { get; set; }
-            public string Digitizer { get; set; }
-            public string TempMode { get; set; }
-            public bool IgnoreQuality { get; set; }
-            public int CalibrationValidity { get; set; }
-            public bool PreMeasure => false;
-            public string DeviceId => "test";
-            public bool PremeasurementSyncEnabled => false;
-            public void Save() { }
-            public Version GetRunningVersion() => new Version(1, 0);
-        }
     }
 
     /// <summary>

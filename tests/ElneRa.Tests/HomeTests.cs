@@ -29,7 +29,7 @@ namespace ElneRa.Tests
     {
         private readonly EventAggregator _eventAggregator = new EventAggregator();
         private readonly Commands _commands = new Commands();
-        private readonly Settings _settings = new Settings();
+        private readonly TestSettings _settings = new TestSettings { ScanTimeoutInSeconds = 1, ApiEndpoint = "http://127.0.0.1:1" };
         private readonly ProjectsService _projectsService = new ProjectsService(new ProjectsRepository());
         private readonly List<string> _navigations = new List<string>();
         private readonly List<Tuple<string, INavigationPayload>> _payloadNavigations = new List<Tuple<string, INavigationPayload>>();
@@ -42,7 +42,7 @@ namespace ElneRa.Tests
             _commands.NavigateCommand.RegisterCommand(new DelegateCommand<string>(_navigations.Add));
             _commands.NavigateWithPayloadCommand.RegisterCommand(new DelegateCommand<Tuple<string, INavigationPayload>>(_payloadNavigations.Add));
             _commands.PopUpCommand.RegisterCommand(new DelegateCommand<Tuple<string, INavigationPayload>>(_popUps.Add));
-            var locator = new Locator(_settings, _eventAggregator, _commands, _projectsService);
+            var locator = new TestLocator(_settings, _eventAggregator, _commands, _projectsService);
             ServiceLocator.SetLocatorProvider(() => locator);
         }
 
@@ -163,51 +163,6 @@ namespace ElneRa.Tests
             public CompositeCommand NavigateCommand { get; } = new CompositeCommand();
             public CompositeCommand NavigateWithPayloadCommand { get; } = new CompositeCommand();
             public CompositeCommand PopUpCommand { get; } = new CompositeCommand();
-        }
-
-        private sealed class Locator : ServiceLocatorImplBase
-        {
-            private readonly object[] _services;
-
-            public Locator(params object[] services)
-            {
-                _services = services;
-            }
-
-            protected override object DoGetInstance(Type serviceType, string key) =>
-                _services.FirstOrDefault(serviceType.IsInstanceOfType) ?? throw new ActivationException(serviceType.Name + " is not set up here");
-
-            protected override IEnumerable<object> DoGetAllInstances(Type serviceType) => _services.Where(serviceType.IsInstanceOfType);
-        }
-
-        /// <summary>
-        /// SettingsService itself can't load here (it names MessageBox).
-        /// </summary>
-        private sealed class Settings : ISettingsService
-        {
-            public int ScanTimeoutInSeconds { get; set; } = 1;
-            public List<SettingsGroup> SettingsGroups { get; } = new List<SettingsGroup>();
-            public Max2Unit Unit { get; set; }
-            public double DefaultGain { get; set; }
-            public double CaptureThreshold { get; set; }
-            public string Max2ComPort { get; set; }
-            public double Velocity { get; set; }
-            public double StressFtc { get; set; }
-            public double TempCoef { get; set; }
-            public string Pulse { get; set; }
-            public string PulseVoltage { get; set; }
-            public string Damping { get; set; }
-            public double GainStep { get; set; }
-            public string Digitizer { get; set; }
-            public string TempMode { get; set; }
-            public bool IgnoreQuality { get; set; }
-            public int CalibrationValidity { get; set; }
-            public bool PreMeasure { get; set; }
-            public string ApiEndpoint { get; set; } = "http://127.0.0.1:1";
-            public string DeviceId => "test";
-            public bool PremeasurementSyncEnabled => false;
-            public void Save() { }
-            public Version GetRunningVersion() => new Version(1, 0);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace ElneRa.Tests
             };
             start.Environment["MAX2_SERIAL"] = SerialNumber;
             _device = Process.Start(start);
-            _serial = new Max2Serial(new Settings { Max2ComPort = _device.StandardOutput.ReadLine() });
+            _serial = new Max2Serial(new TestSettings { Max2ComPort = _device.StandardOutput.ReadLine() });
         }
 
         public void Dispose()
@@ -137,7 +137,7 @@ namespace ElneRa.Tests
         [Fact]
         public void WithoutASavedPortNothingOpensAndNothingIsSent()
         {
-            var serial = new Max2Serial(new Settings { Max2ComPort = "" });
+            var serial = new Max2Serial(new TestSettings { Max2ComPort = "" });
 
             Assert.False(serial.Open());
             Assert.False(serial.Command(Max2Commands.REDRAW));
@@ -149,36 +149,6 @@ namespace ElneRa.Tests
             _device.StandardInput.WriteLine("corrupt");
             _device.StandardInput.Flush();
             Assert.Equal("ok corrupt", _device.StandardOutput.ReadLine());
-        }
-
-        /// <summary>
-        /// SettingsService itself can't load here (it names MessageBox).
-        /// </summary>
-        private sealed class Settings : ISettingsService
-        {
-            public int ScanTimeoutInSeconds { get; set; }
-            public List<SettingsGroup> SettingsGroups { get; } = new List<SettingsGroup>();
-            public Max2Unit Unit { get; set; }
-            public double DefaultGain { get; set; }
-            public double CaptureThreshold { get; set; }
-            public string Max2ComPort { get; set; }
-            public double Velocity { get; set; }
-            public double StressFtc { get; set; }
-            public double TempCoef { get; set; }
-            public string Pulse { get; set; }
-            public string PulseVoltage { get; set; }
-            public string Damping { get; set; }
-            public double GainStep { get; set; }
-            public string Digitizer { get; set; }
-            public string TempMode { get; set; }
-            public bool IgnoreQuality { get; set; }
-            public int CalibrationValidity { get; set; }
-            public bool PreMeasure => false;
-            public string ApiEndpoint => null;
-            public string DeviceId => "test";
-            public bool PremeasurementSyncEnabled => false;
-            public void Save() { }
-            public Version GetRunningVersion() => new Version(1, 0);
         }
     }
 }

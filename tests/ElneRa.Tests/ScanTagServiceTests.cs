@@ -43,7 +43,7 @@ namespace ElneRa.Tests
             var received = new TaskCompletionSource<string>();
             _eventAggregator.GetEvent<TagReceivedEvent>().Subscribe(tag => received.TrySetResult(tag), true);
 
-            new ScanTagService(_eventAggregator, new Settings { ScanTimeoutInSeconds = 10 }).StartScan();
+            new ScanTagService(_eventAggregator, new TestSettings { ScanTimeoutInSeconds = 10 }).StartScan();
 
             Assert.Same(received.Task, await Task.WhenAny(received.Task, Task.Delay(Wait)));
             Assert.Equal("E0040150A1B2C3D4", received.Task.Result);
@@ -56,7 +56,7 @@ namespace ElneRa.Tests
             var reported = new TaskCompletionSource<Exception>();
             _eventAggregator.GetEvent<CouldNotConnectRFIDEvent>().Subscribe(e => reported.TrySetResult(e), true);
 
-            new ScanTagService(_eventAggregator, new Settings { ScanTimeoutInSeconds = 10 }).StartScan();
+            new ScanTagService(_eventAggregator, new TestSettings { ScanTimeoutInSeconds = 10 }).StartScan();
 
             Assert.Same(reported.Task, await Task.WhenAny(reported.Task, Task.Delay(Wait)));
         }
@@ -72,35 +72,5 @@ namespace ElneRa.Tests
 
         [DllImport("libc")]
         private static extern int unsetenv(string name);
-
-        /// <summary>
-        /// SettingsService itself can't load here (it names MessageBox).
-        /// </summary>
-        private sealed class Settings : ISettingsService
-        {
-            public int ScanTimeoutInSeconds { get; set; }
-            public List<SettingsGroup> SettingsGroups { get; } = new List<SettingsGroup>();
-            public Max2Unit Unit { get; set; }
-            public double DefaultGain { get; set; }
-            public double CaptureThreshold { get; set; }
-            public string Max2ComPort { get; set; }
-            public double Velocity { get; set; }
-            public double StressFtc { get; set; }
-            public double TempCoef { get; set; }
-            public string Pulse { get; set; }
-            public string PulseVoltage { get; set; }
-            public string Damping { get; set; }
-            public double GainStep { get; set; }
-            public string Digitizer { get; set; }
-            public string TempMode { get; set; }
-            public bool IgnoreQuality { get; set; }
-            public int CalibrationValidity { get; set; }
-            public bool PreMeasure => false;
-            public string ApiEndpoint => null;
-            public string DeviceId => "test";
-            public bool PremeasurementSyncEnabled => false;
-            public void Save() { }
-            public Version GetRunningVersion() => new Version(1, 0);
-        }
     }
 }

@@ -72,58 +72,8 @@ namespace ElneRa.Tests
 
         private static void UseBackEnd(string address)
         {
-            var locator = new Locator(new Settings(address));
+            var locator = new TestLocator(new TestSettings { ApiEndpoint = address, DeviceId = "test-device" });
             ServiceLocator.SetLocatorProvider(() => locator);
-        }
-
-        private sealed class Locator : ServiceLocatorImplBase
-        {
-            private readonly ISettingsService _settings;
-
-            public Locator(ISettingsService settings)
-            {
-                _settings = settings;
-            }
-
-            protected override object DoGetInstance(Type serviceType, string key) =>
-                serviceType == typeof(ISettingsService) ? _settings : throw new ActivationException(serviceType.Name + " is not set up here");
-
-            protected override IEnumerable<object> DoGetAllInstances(Type serviceType) => Enumerable.Empty<object>();
-        }
-
-        /// <summary>
-        /// SettingsService itself can't load here (it names MessageBox).
-        /// </summary>
-        private sealed class Settings : ISettingsService
-        {
-            public Settings(string apiEndpoint)
-            {
-                ApiEndpoint = apiEndpoint;
-            }
-
-            public string ApiEndpoint { get; }
-            public string DeviceId => "test-device";
-            public int ScanTimeoutInSeconds { get; set; }
-            public List<SettingsGroup> SettingsGroups { get; } = new List<SettingsGroup>();
-            public Max2Unit Unit { get; set; }
-            public double DefaultGain { get; set; }
-            public double CaptureThreshold { get; set; }
-            public string Max2ComPort { get; set; }
-            public double Velocity { get; set; }
-            public double StressFtc { get; set; }
-            public double TempCoef { get; set; }
-            public string Pulse { get; set; }
-            public string PulseVoltage { get; set; }
-            public string Damping { get; set; }
-            public double GainStep { get; set; }
-            public string Digitizer { get; set; }
-            public string TempMode { get; set; }
-            public bool IgnoreQuality { get; set; }
-            public int CalibrationValidity { get; set; }
-            public bool PreMeasure => false;
-            public bool PremeasurementSyncEnabled => false;
-            public void Save() { }
-            public Version GetRunningVersion() => new Version(1, 0);
         }
     }
 }
