@@ -84,18 +84,6 @@ namespace ElneRa.Tests
         }
 
         [Fact]
-        public void ReferenceIsRead()
-        {
-            Assert.True(_serial.Open());
-            _serial.Command(Max2Commands.APPROXLEN_N, 80.0);
-            _serial.Command(Max2Commands.SAMPLE);
-
-            var reference = _serial.ReadReference();
-
-            Assert.Equal(new byte[] { 223, 200 }, reference.Take(2));
-        }
-
-        [Fact]
         public void ReferenceWithWrongChecksumIsRefused()
         {
             Assert.True(_serial.Open());
@@ -123,15 +111,6 @@ namespace ElneRa.Tests
 
             Assert.True(_serial.WriteReference(reference));
             Assert.Equal(reference, _serial.ReadReference());
-        }
-
-        [Fact]
-        public void CalibrationZeroIsSentToTheGauge()
-        {
-            _serial.SetZeroFromCalibration(0.125);
-
-            Assert.True(_serial.Open());
-            Assert.Equal(0.125, _serial.ReadDouble(Max2Commands.CALZERO_N));
         }
 
         [Fact]

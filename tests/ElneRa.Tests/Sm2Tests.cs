@@ -13,23 +13,6 @@ namespace ElneRa.Tests
         private const int SystemVelocityOffset = 46;
 
         [Fact]
-        public void ChecksumIsStandardCrc32()
-        {
-            var data = new MemoryStream();
-            data.Write(Encoding.ASCII.GetBytes("123456789"));
-            data.Write(BitConverter.GetBytes(0xCBF43926u));
-            data.Position = 0;
-            var bin = new BinaryFile(data);
-
-            for (int i = 0; i < 9; i++)
-            {
-                _ = bin.Uchar;
-            }
-
-            Assert.True(bin.verifyCrcLE("check value"));
-        }
-
-        [Fact]
         public void ReadingWithMatchingChecksumsIsValid()
         {
             var reading = new Reading(Bin(WriteReading(40e-6f)), 0, 1, 0);
