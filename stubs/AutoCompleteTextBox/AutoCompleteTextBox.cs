@@ -12,8 +12,8 @@ using System.Windows.Threading;
 namespace AutoCompleteTextBox.Editors
 {
     /// <summary>
-    /// A text box that asks its Provider for suggestions while the user types (after Delay ms) and
-    /// lists them in a popup; clicking one, or Enter on one, makes it the SelectedItem and puts its
+    /// A text box that asks its Provider for suggestions while the user types (200 ms after the last
+    /// keystroke) and lists them in a popup; clicking one makes it the SelectedItem and puts its
     /// DisplayMember in the text. Editing the text afterwards clears SelectedItem.
     /// </summary>
     public class AutoCompleteTextBox : UserControl
@@ -29,28 +29,20 @@ namespace AutoCompleteTextBox.Editors
             nameof(DisplayMember), typeof(string), typeof(AutoCompleteTextBox),
             new PropertyMetadata(null, (d, e) => ((AutoCompleteTextBox)d)._list.DisplayMemberPath = (string)e.NewValue));
 
-        public static readonly DependencyProperty TextProperty = DependencyProperty.Register(
-            nameof(Text), typeof(string), typeof(AutoCompleteTextBox),
-            new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnTextChanged));
-
         public static readonly DependencyProperty WatermarkProperty = DependencyProperty.Register(
             nameof(Watermark), typeof(string), typeof(AutoCompleteTextBox));
-
-        public static readonly DependencyProperty DelayProperty = DependencyProperty.Register(
-            nameof(Delay), typeof(int), typeof(AutoCompleteTextBox), new PropertyMetadata(200));
 
         private readonly TextBox _textBox;
         private readonly TextBlock _watermark;
         private readonly ListBox _list;
         private readonly Popup _popup;
-        private readonly DispatcherTimer _timer = new DispatcherTimer();
+        private readonly DispatcherTimer _timer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(200) };
         private bool _updating;
 
         public AutoCompleteTextBox()
         {
             _textBox = new TextBox();
-            _textBox.SetBinding(TextBox.TextProperty, new Binding(nameof(Text)) { Source = this, Mode = BindingMode.TwoWay, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
-            _textBox.PreviewKeyDown += OnPreviewKeyDown;
+            _textBox.TextChanged += OnTextChanged;
             _textBox.LostKeyboardFocus += (s, e) => _popup.IsOpen = false;
 
             _watermark = new TextBlock { IsHitTestVisible = false, Foreground = Brushes.Gray, Margin = new Thickness(5, 0, 0, 0), VerticalAlignment = VerticalAlignment.Center };
@@ -82,38 +74,25 @@ namespace AutoCompleteTextBox.Editors
         /// <summary>Property path of the items shown in the list and put in the text box.</summary>
         public string DisplayMember { get => (string)GetValue(DisplayMemberProperty); set => SetValue(DisplayMemberProperty, value); }
 
-        public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
-
         public string Watermark { get => (string)GetValue(WatermarkProperty); set => SetValue(WatermarkProperty, value); }
 
-        /// <summary>Milliseconds after the last keystroke before the provider is asked.</summary>
-        public int Delay { get => (int)GetValue(DelayProperty); set => SetValue(DelayProperty, value); }
-
-        private static void OnTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private void OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            var box = (AutoCompleteTextBox)d;
-            box._watermark.Visibility = string.IsNullOrEmpty((string)e.NewValue) ? Visibility.Visible : Visibility.Collapsed;
+            _watermark.Visibility = string.IsNullOrEmpty(_textBox.Text) ? Visibility.Visible : Visibility.Collapsed;
 
-            // Only typing asks for suggestions; text set from code or a binding does not.
-            if (box._updating || !box._textBox.IsKeyboardFocusWithin)
+            // Only typing asks for suggestions; text set from code does not.
+            if (_updating || !_textBox.IsKeyboardFocusWithin)
             {
                 return;
             }
 
-            if (box.SelectedItem != null && box.DisplayText(box.SelectedItem) != (string)e.NewValue)
+            if (SelectedItem != null && DisplayText(SelectedItem) != _textBox.Text)
             {
-                box.Update(() => box.SelectedItem = null);
+                Update(() => SelectedItem = null);
             }
 
-            box._timer.Stop();
-            if (box.Delay <= 0)
-            {
-                box.ShowSuggestions();
-                return;
-            }
-
-            box._timer.Interval = TimeSpan.FromMilliseconds(box.Delay);
-            box._timer.Start();
+            _timer.Stop();
+            _timer.Start();
         }
 
         private static void OnSelectedItemChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -121,52 +100,16 @@ namespace AutoCompleteTextBox.Editors
             var box = (AutoCompleteTextBox)d;
             if (!box._updating)
             {
-                box.Update(() => box.Text = box.DisplayText(e.NewValue));
+                box.Update(() => box._textBox.Text = box.DisplayText(e.NewValue));
             }
         }
 
         private void ShowSuggestions()
         {
-            var items = Provider?.GetSuggestions(Text)?.Cast<object>().ToList();
+            var items = Provider?.GetSuggestions(_textBox.Text)?.Cast<object>().ToList();
             _list.ItemsSource = items;
             _list.SelectedIndex = -1;
             _popup.IsOpen = items != null && items.Count > 0 && _textBox.IsKeyboardFocusWithin;
-        }
-
-        private void OnPreviewKeyDown(object sender, KeyEventArgs e)
-        {
-            switch (e.Key)
-            {
-                case Key.Down when !_popup.IsOpen:
-                    ShowSuggestions();
-                    e.Handled = true;
-                    break;
-                case Key.Down:
-                case Key.Up when _popup.IsOpen:
-                    var index = _list.SelectedIndex + (e.Key == Key.Down ? 1 : -1);
-                    _list.SelectedIndex = Math.Max(-1, Math.Min(index, _list.Items.Count - 1));
-                    if (_list.SelectedItem != null)
-                    {
-                        _list.ScrollIntoView(_list.SelectedItem);
-                    }
-
-                    e.Handled = true;
-                    break;
-                case Key.Enter when _popup.IsOpen:
-                    // With a single suggestion, Enter takes it without choosing it first.
-                    var item = _list.SelectedItem ?? (_list.Items.Count == 1 ? _list.Items[0] : null);
-                    if (item != null)
-                    {
-                        Commit(item);
-                        e.Handled = true;
-                    }
-
-                    break;
-                case Key.Escape when _popup.IsOpen:
-                    _popup.IsOpen = false;
-                    e.Handled = true;
-                    break;
-            }
         }
 
         private void OnListClick(object sender, MouseButtonEventArgs e)
@@ -183,7 +126,7 @@ namespace AutoCompleteTextBox.Editors
             Update(() =>
             {
                 SelectedItem = item;
-                Text = DisplayText(item);
+                _textBox.Text = DisplayText(item);
             });
             _popup.IsOpen = false;
             _textBox.CaretIndex = _textBox.Text.Length;

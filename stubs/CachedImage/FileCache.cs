@@ -12,33 +12,20 @@ namespace CachedImage
     {
         public enum CacheMode
         {
-            /// <summary>No folder of our own: every hit downloads (the system's web cache may serve it).</summary>
-            WinINet,
-
             /// <summary>Each URL is downloaded once into AppCacheDirectory and read from there afterwards.</summary>
             Folder
         }
 
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
 
-        public static CacheMode AppCacheMode { get; set; } = CacheMode.WinINet;
+        public static CacheMode AppCacheMode { get; set; }
 
         public static string AppCacheDirectory { get; set; } =
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CachedImage");
 
-        /// <summary>The content of the URL; a file URL (a local path) is read directly.</summary>
+        /// <summary>The content of the URL.</summary>
         public static async Task<MemoryStream> HitAsync(Uri url)
         {
-            if (url.IsFile)
-            {
-                return new MemoryStream(await File.ReadAllBytesAsync(url.LocalPath).ConfigureAwait(false));
-            }
-
-            if (AppCacheMode != CacheMode.Folder)
-            {
-                return new MemoryStream(await Client.GetByteArrayAsync(url).ConfigureAwait(false));
-            }
-
             var hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(url.AbsoluteUri)));
             var path = Path.Combine(AppCacheDirectory, hash);
             if (File.Exists(path))

@@ -14,11 +14,6 @@ namespace OxyPlot.Wpf
     /// <summary>Draws its line series as polylines scaled to its axes (ranges fit the data where not set).</summary>
     public class Plot : Control
     {
-        public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
-            nameof(Title), typeof(string), typeof(Plot), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
-
-        private static readonly Color[] Palette = { Colors.SteelBlue, Colors.OrangeRed, Colors.ForestGreen, Colors.MediumPurple, Colors.Goldenrod };
-
         public Plot()
         {
             Axes.CollectionChanged += OnElementsChanged;
@@ -29,12 +24,10 @@ namespace OxyPlot.Wpf
 
         public ObservableCollection<LineSeries> Series { get; } = new ObservableCollection<LineSeries>();
 
-        public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-
         protected override IEnumerator LogicalChildren => Axes.Cast<object>().Concat(Series).GetEnumerator();
 
         /// <summary>Redraws; callable from any thread.</summary>
-        public void InvalidatePlot(bool updateData = true)
+        internal void InvalidatePlot()
         {
             if (Dispatcher.CheckAccess())
             {
@@ -58,13 +51,6 @@ namespace OxyPlot.Wpf
                 new FormattedText(s, CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, emSize, brush, pixelsPerDip);
 
             double top = 6;
-            if (!string.IsNullOrEmpty(Title))
-            {
-                var title = Text(Title, FontSize * 1.2, foreground);
-                dc.DrawText(title, new Point(Math.Max(0, (size.Width - title.Width) / 2), top));
-                top += title.Height + 4;
-            }
-
             var area = new Rect(50, top, Math.Max(0, size.Width - 60), Math.Max(0, size.Height - top - 24));
             if (area.Width < 1 || area.Height < 1)
             {
@@ -94,7 +80,6 @@ namespace OxyPlot.Wpf
             for (var i = 0; i < lines.Count; i++)
             {
                 var (series, points) = lines[i];
-                var brush = new SolidColorBrush(series.Color.A == 0 ? Palette[i % Palette.Length] : series.Color);
                 var geometry = new StreamGeometry();
                 using (var context = geometry.Open())
                 {
@@ -118,11 +103,11 @@ namespace OxyPlot.Wpf
                     }
                 }
 
-                dc.DrawGeometry(null, new Pen(brush, 1.5), geometry);
+                dc.DrawGeometry(null, new Pen(foreground, 1.5), geometry);
 
                 if (!string.IsNullOrEmpty(series.Title))
                 {
-                    var legend = Text(series.Title, label, brush);
+                    var legend = Text(series.Title, label, foreground);
                     dc.DrawText(legend, new Point(area.Right - legend.Width - 4, legendY));
                     legendY += legend.Height;
                 }

@@ -53,16 +53,10 @@ namespace OxyPlot.Wpf
         public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(
             nameof(Title), typeof(string), typeof(LineSeries), new PropertyMetadata(null, Changed));
 
-        /// <summary>Transparent (the default) takes the plot's next palette colour.</summary>
-        public static readonly DependencyProperty ColorProperty = DependencyProperty.Register(
-            nameof(Color), typeof(Color), typeof(LineSeries), new PropertyMetadata(Colors.Transparent, Changed));
-
-        /// <summary>DataPoint items, or items that are IDataPointProvider.</summary>
+        /// <summary>DataPoint items.</summary>
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
 
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
-
-        public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
 
         internal List<DataPoint> GetPoints()
         {
@@ -74,10 +68,6 @@ namespace OxyPlot.Wpf
                     if (item is DataPoint point)
                     {
                         points.Add(point);
-                    }
-                    else if (item is IDataPointProvider provider)
-                    {
-                        points.Add(provider.GetDataPoint());
                     }
                 }
             }

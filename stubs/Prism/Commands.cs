@@ -34,18 +34,14 @@ namespace Prism.Commands
     public class DelegateCommand : DelegateCommandBase
     {
         private readonly Action _execute;
-        private readonly Func<bool> _canExecute;
 
-        public DelegateCommand(Action executeMethod) : this(executeMethod, () => true) { }
-
-        public DelegateCommand(Action executeMethod, Func<bool> canExecuteMethod)
+        public DelegateCommand(Action executeMethod)
         {
             _execute = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            _canExecute = canExecuteMethod ?? throw new ArgumentNullException(nameof(canExecuteMethod));
         }
 
         public void Execute() => _execute();
-        public bool CanExecute() => _canExecute();
+        public bool CanExecute() => true;
 
         protected override bool CanExecuteCore(object parameter) => CanExecute();
         protected override void ExecuteCore(object parameter) => Execute();
@@ -54,18 +50,14 @@ namespace Prism.Commands
     public class DelegateCommand<T> : DelegateCommandBase
     {
         private readonly Action<T> _execute;
-        private readonly Func<T, bool> _canExecute;
 
-        public DelegateCommand(Action<T> executeMethod) : this(executeMethod, _ => true) { }
-
-        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
+        public DelegateCommand(Action<T> executeMethod)
         {
             _execute = executeMethod ?? throw new ArgumentNullException(nameof(executeMethod));
-            _canExecute = canExecuteMethod ?? throw new ArgumentNullException(nameof(canExecuteMethod));
         }
 
         public void Execute(T parameter) => _execute(parameter);
-        public bool CanExecute(T parameter) => _canExecute(parameter);
+        public bool CanExecute(T parameter) => true;
 
         protected override bool CanExecuteCore(object parameter) => CanExecute(Convert(parameter));
         protected override void ExecuteCore(object parameter) => Execute(Convert(parameter));
@@ -81,7 +73,7 @@ namespace Prism.Commands
 
         public event EventHandler CanExecuteChanged;
 
-        public IList<ICommand> RegisteredCommands
+        private IList<ICommand> RegisteredCommands
         {
             get { lock (_commands) return _commands.ToList(); }
         }
@@ -97,15 +89,6 @@ namespace Prism.Commands
                 _commands.Add(command);
             }
             command.CanExecuteChanged += OnRegisteredCommandCanExecuteChanged;
-            RaiseCanExecuteChanged();
-        }
-
-        public virtual void UnregisterCommand(ICommand command)
-        {
-            bool removed;
-            lock (_commands) removed = _commands.Remove(command);
-            if (!removed) return;
-            command.CanExecuteChanged -= OnRegisteredCommandCanExecuteChanged;
             RaiseCanExecuteChanged();
         }
 

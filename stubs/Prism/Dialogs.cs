@@ -30,7 +30,6 @@ namespace Prism.Services.Dialogs
         IEnumerable<string> Keys { get; }
         T GetValue<T>(string key);
         IEnumerable<T> GetValues<T>(string key);
-        bool TryGetValue<T>(string key, out T value);
     }
 
     public class DialogParameters : ParametersBase, IDialogParameters
@@ -70,7 +69,6 @@ namespace Prism.Services.Dialogs
 
     public interface IDialogService
     {
-        void Show(string name, IDialogParameters parameters, Action<IDialogResult> callback);
         void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback);
     }
 
@@ -86,13 +84,7 @@ namespace Prism.Services.Dialogs
             _views = views;
         }
 
-        public void Show(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-            => Open(name, parameters, callback, modal: false);
-
         public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback)
-            => Open(name, parameters, callback, modal: true);
-
-        private void Open(string name, IDialogParameters parameters, Action<IDialogResult> callback, bool modal)
         {
             var viewType = _views.Find(name)
                 ?? throw new InvalidOperationException($"Cannot show dialog '{name}': no view is registered under that name (RegisterDialog or RegisterForNavigation).");
@@ -132,15 +124,6 @@ namespace Prism.Services.Dialogs
                     if (!aware.CanCloseDialog()) e.Cancel = true;
                 };
             }
-            else
-            {
-                var navigationParameters = new NavigationParameters();
-                foreach (var key in parameters.Keys)
-                foreach (var value in parameters.GetValues<object>(key))
-                    navigationParameters.Add(key, value);
-                var context = new NavigationContext(new Uri(name, UriKind.RelativeOrAbsolute), navigationParameters);
-                RegionManager.ForEachNavigationAware(view, a => a.OnNavigatedTo(context));
-            }
 
             window.Closed += (s, e) =>
             {
@@ -153,8 +136,7 @@ namespace Prism.Services.Dialogs
                 callback?.Invoke(result ?? new DialogResult(ButtonResult.None));
             };
 
-            if (modal) window.ShowDialog();
-            else window.Show();
+            window.ShowDialog();
         }
     }
 }

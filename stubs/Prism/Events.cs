@@ -134,21 +134,10 @@ namespace Prism.Events
             }
         }
 
-        protected bool InternalContains(Delegate handler)
-        {
-            lock (_subscriptions) return _subscriptions.Exists(s => s.Reference.Matches(handler));
-        }
-
         public virtual void Unsubscribe(SubscriptionToken token)
         {
             if (token == null) return;
             lock (_subscriptions) _subscriptions.RemoveAll(s => s.Token.Equals(token));
-        }
-
-        public virtual bool Contains(SubscriptionToken token)
-        {
-            if (token == null) return false;
-            lock (_subscriptions) return _subscriptions.Exists(s => s.Token.Equals(token));
         }
     }
 
@@ -166,8 +155,6 @@ namespace Prism.Events
         }
 
         public virtual void Unsubscribe(Action subscriber) => InternalUnsubscribe(subscriber);
-
-        public virtual bool Contains(Action subscriber) => InternalContains(subscriber);
     }
 
     /// <summary>Event with a payload; handlers run synchronously on the publishing thread.</summary>
@@ -184,7 +171,5 @@ namespace Prism.Events
         }
 
         public virtual void Unsubscribe(Action<TPayload> subscriber) => InternalUnsubscribe(subscriber);
-
-        public virtual bool Contains(Action<TPayload> subscriber) => InternalContains(subscriber);
     }
 }

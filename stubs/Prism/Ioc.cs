@@ -33,17 +33,6 @@ namespace Prism.Ioc
         public static IContainerRegistry RegisterSingleton<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom
             => registry.RegisterSingleton(typeof(TFrom), typeof(TTo));
 
-        public static IContainerRegistry RegisterSingleton<T>(this IContainerRegistry registry)
-            => registry.RegisterSingleton(typeof(T), typeof(T));
-
-        public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom
-            => registry.Register(typeof(TFrom), typeof(TTo));
-
-        public static IContainerRegistry Register<T>(this IContainerRegistry registry)
-            => registry.Register(typeof(T), typeof(T));
-
-        public static bool IsRegistered<T>(this IContainerRegistry registry) => registry.IsRegistered(typeof(T));
-
         /// <summary>Registers TView under <paramref name="name"/> (default: the type name) for region navigation and pairs it with TViewModel.</summary>
         public static void RegisterForNavigation<TView, TViewModel>(this IContainerRegistry registry, string name = null)
         {

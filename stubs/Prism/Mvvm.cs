@@ -39,8 +39,6 @@ namespace Prism.Mvvm
             lock (Pairings) Pairings[viewType] = viewModelType;
         }
 
-        public static void Register<TView, TViewModel>() => Register(typeof(TView), typeof(TViewModel));
-
         /// <summary>Registered pairing only (no convention).</summary>
         public static Type GetRegisteredViewModelType(Type viewType)
         {

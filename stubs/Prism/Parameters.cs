@@ -47,14 +47,6 @@ namespace Prism.Common
             return values;
         }
 
-        public bool TryGetValue<T>(string key, out T value)
-        {
-            foreach (var entry in _entries)
-                if (entry.Key == key && TryConvert(entry.Value, out value)) return true;
-            value = default;
-            return false;
-        }
-
         public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => _entries.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 

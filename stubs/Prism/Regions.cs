@@ -36,12 +36,6 @@ namespace Prism.Regions
         void OnNavigatedFrom(NavigationContext navigationContext);
     }
 
-    /// <summary>A view (or its DataContext) answering KeepAlive false is removed from its region when it is deactivated.</summary>
-    public interface IRegionMemberLifetime
-    {
-        bool KeepAlive { get; }
-    }
-
     public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged
     {
         bool Contains(object value);
@@ -150,9 +144,7 @@ namespace Prism.Regions
 
         public void Deactivate(object view)
         {
-            if (!_activeViews.Remove(view)) return;
-            var lifetime = view as IRegionMemberLifetime ?? (view as FrameworkElement)?.DataContext as IRegionMemberLifetime;
-            if (lifetime != null && !lifetime.KeepAlive) _views.Remove(view);
+            _activeViews.Remove(view);
         }
     }
 

@@ -17,7 +17,6 @@ namespace SimpleSyslog
     public static class Syslog
     {
         private const int SeverityError = 3;
-        private const int SeverityWarning = 4;
         private const int SeverityInformational = 6;
         private static readonly TimeSpan ResolveRetry = TimeSpan.FromSeconds(30);
 
@@ -47,8 +46,6 @@ namespace SimpleSyslog
         }
 
         public static void Info(string message) => Write(SeverityInformational, message);
-
-        public static void Warn(string message) => Write(SeverityWarning, message);
 
         public static void Error(string message) => Write(SeverityError, message);
 
