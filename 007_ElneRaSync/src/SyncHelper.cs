@@ -79,8 +79,8 @@ namespace ElneRa.Sync
         }
 
         /// <summary>
-        /// Only the group passed in keeps projectId; descendants get Guid.Empty. Siblings are
-        /// numbered from 0 in list order, and the group's own Id is never assigned here.
+        /// The group and all its descendants get projectId. Siblings are numbered from 0 in list
+        /// order, and the group's own Id is never assigned here.
         /// </summary>
         public void ReadyStructureForSync(ProjectGroup projectGroup, Guid projectId, Guid parentId,int groupDisplayOrder)
         {
@@ -92,7 +92,7 @@ namespace ElneRa.Sync
                 groupDisplayOrder = 0;
                 foreach (var p in projectGroup.Children)
                 {
-                    ReadyStructureForSync(p, Guid.Empty,projectGroup.Id, groupDisplayOrder);
+                    ReadyStructureForSync(p, projectId,projectGroup.Id, groupDisplayOrder);
 
                     groupDisplayOrder++;
                 }
