@@ -383,6 +383,7 @@ namespace ElneRa.Projects.ViewModels
 			}
 			ShowAddingNewProjectMainGroupButton = true;
 			NewGroup = null;
+			AddingNewGroup = false;
             ImportGroup = null;
 			SM2Importing = false;
 		}
