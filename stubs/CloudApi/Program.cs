@@ -250,6 +250,7 @@ api.MapPost("/groups/byids", async (HttpContext ctx) =>
 });
 
 // The accounts that may work offline on the user's machine: everyone sharing a site with them.
+// A user who belongs to no site is refused.
 api.MapGet("/offlineaccounts/{userId}", (HttpContext ctx, string userId) =>
 {
     if (userId != UserOf(ctx))
@@ -260,6 +261,11 @@ api.MapGet("/offlineaccounts/{userId}", (HttpContext ctx, string userId) =>
     lock (data)
     {
         var siteIds = data.SitesOf(userId).Select(s => s.Id).ToList();
+        if (siteIds.Count == 0)
+        {
+            return Results.StatusCode(403);
+        }
+
         var colleagues = data.Sites
             .Where(s => siteIds.Contains(s.Id))
             .SelectMany(s => s.UserRelations.Select(r => r.UserId))

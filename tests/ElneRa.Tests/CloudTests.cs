@@ -100,6 +100,17 @@ namespace ElneRa.Tests
             Assert.Equal(new[] { "Colleague " + site, "Me " + site }, auth.OfflineAccounts.Select(a => a.Name).OrderBy(n => n));
         }
 
+        [Fact]
+        public async Task SignInOfUserOnNoSiteIsRefused()
+        {
+            var (_, auth) = Client();
+            var callback = await _cloud.SignIn(Unique("user"), "Ann", "");
+
+            var refused = await Assert.ThrowsAsync<ApiException>(() => auth.CompleteSignIn(callback));
+
+            Assert.Equal(403, refused.StatusCode);
+        }
+
         private (ApiService, AuthService) Client()
         {
             var events = new EventAggregator();

@@ -162,9 +162,10 @@ namespace ElneRa.Core.Services
                 var accounts = await _apiService.GetOfflineAccounts(userId);
                 File.WriteAllText(OfflineAccountsPath, JsonConvert.SerializeObject(accounts));
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is Cloud.ApiException { StatusCode: 403 }))
             {
-                // The accounts kept from an earlier sign-in stay; signing in still succeeds.
+                // The accounts kept from an earlier sign-in stay; signing in still succeeds. A 403
+                // (the back end refuses this user) ends the sign-in.
                 Logger.Log("Could not refresh the offline accounts", e);
             }
         }
