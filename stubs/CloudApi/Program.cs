@@ -159,8 +159,8 @@ api.MapGet("/sites", (HttpContext ctx) =>
 });
 
 // Per project: Same when neither side changed since the client last synced it, Local when only
-// the client's copy changed (or the server has none), Server when only the server's did (or the
-// client has none), Conflict when both did.
+// the client's copy changed (or the site asked about has none), Server when only the server's
+// did (or the client has none), Conflict when both did.
 api.MapPost("/sites/{siteId:guid}/assess", async (HttpContext ctx, Guid siteId) =>
 {
     var sent = await Body<List<Project>>(ctx) ?? new List<Project>();
@@ -174,7 +174,7 @@ api.MapPost("/sites/{siteId:guid}/assess", async (HttpContext ctx, Guid siteId) 
 
         var infos = sent.Select(local =>
         {
-            data.Projects.TryGetValue(local.Id, out var stored);
+            var stored = data.Projects.Values.FirstOrDefault(p => p.Id == local.Id && p.SiteId == siteId);
             return new SyncInfo
             {
                 ProjectId = local.Id,
