@@ -385,8 +385,10 @@ static void store_reference(const unsigned char *block, int length)
     if (!reference_valid(block, length)) { reply_ng(); return; }
     memcpy(reference, block, length);
     reference_length = length;
-    if (has_own_reference())
+    if (has_own_reference()) {
         param("APPROXLEN")->value = reference_tof() * TRUE_VELOCITY / 2.0 * 1000.0;
+        if (echo_position() < 0 || echo_position() >= SAMPLES) place_window();
+    }
     reply_ok("", 0);
 }
 

@@ -59,6 +59,18 @@ namespace ElneRa.Tests
         }
 
         [Fact]
+        public void CommandWaitsAsLongAsItsTimeout()
+        {
+            Assert.True(_serial.Open());
+
+            // Without its block, SETREF is refused only after the gauge's block timeout (over 1 s);
+            // a command that stopped waiting earlier would leave the gauge reading the next one as
+            // block.
+            Assert.False(_serial.Command(Max2Commands.SETREF, 3000));
+            Assert.True(_serial.Command(Max2Commands.GAIN_N, 52.5));
+        }
+
+        [Fact]
         public void UnknownCommandIsAnsweredNg()
         {
             Assert.True(_serial.Open());

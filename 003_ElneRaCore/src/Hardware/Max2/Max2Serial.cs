@@ -108,7 +108,7 @@ namespace ElneRa.Core.Hardware.Max2
                 Port.DiscardInBuffer();
                 var commandBytes = Encoder.GetBytes(command);
                 Port.Write(commandBytes, 0, commandBytes.Length);
-                var response = Read();
+                var response = Read(timeout);
                 if (response == null) { Debug.WriteLine($"Got null commanding { command }"); }
                 else { Debug.WriteLine($"Read: {Encoder.GetString(response)}"); }
                 // True only for the success terminator. Timeouts and the failure terminator both
@@ -319,18 +319,18 @@ namespace ElneRa.Core.Hardware.Max2
         }
 
         /// <summary>
-        /// The timeout counts idle time only. The stopwatch restarts with each chunk, so a long
-        /// reply may take over 1000 ms as long as the gaps between chunks stay under it. The
+        /// The timeout (1000 ms unless given) counts idle time only. The stopwatch restarts with
+        /// each chunk, so a long reply may take longer as long as the gaps stay under it. The
         /// terminator is checked only at the end of the bytes received so far. It is stripped
         /// before returning, and the failure terminator yields null.
         /// </summary>
-        private byte[] Read()
+        private byte[] Read(long timeout = Timeout)
         {
             var time = new Stopwatch();
             time.Start();
 
             var length = 0;
-            while (time.ElapsedMilliseconds < Timeout)
+            while (time.ElapsedMilliseconds < timeout)
             {
                 var available = Port.BytesToRead;
                 if (available <= 0)

@@ -308,17 +308,13 @@ namespace ElneRa.Core.Hardware.Max2
                 }
 
                 ReadParameters(serial);
+                Message = null;
             }
             catch
             {
+                // The message stays on screen until a later auto set succeeds.
                 serial.Command("MEASURE\r\n", 1000);
                 Message = "Unable to find stable echo";
-            }
-            finally
-            {
-                // Message is reset to null after every auto set attempt, whether it succeeded or
-                // not.
-                Message = null;
             }
         }
 
