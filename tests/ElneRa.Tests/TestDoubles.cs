@@ -18,6 +18,7 @@ namespace ElneRa.Tests
         public Max2Unit Unit { get; set; }
         public double DefaultGain { get; set; }
         public double CaptureThreshold { get; set; }
+        public double GainLimit { get; set; }
         public string Max2ComPort { get; set; }
         public double Velocity { get; set; }
         public double StressFtc { get; set; }

@@ -15,6 +15,7 @@ namespace ElneRa.Core.Services
         Max2Unit Unit { get; set; }
         double DefaultGain { get; set; }
         double CaptureThreshold { get; set; }
+        double GainLimit { get; set; }
         string Max2ComPort { get; set; }
         double Velocity { get; set; }
         double StressFtc { get; set; }

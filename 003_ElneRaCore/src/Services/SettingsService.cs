@@ -136,6 +136,30 @@ namespace ElneRa.Core.Services
 			}
 		}
 
+		public double GainLimit
+		{
+			get
+			{
+				var settings = SettingsGroups.Single(s => s.Id == SettingGroupNames.MaxII);
+
+				if (settings.Data.ContainsKey(nameof(GainLimit)))
+				{
+					return Convert.ToDouble(settings.Data[nameof(GainLimit)], CultureInfo.InvariantCulture);
+				}
+				else
+				{
+					settings.Data.Add(nameof(GainLimit), "60.0");
+
+					return 60;
+				}
+			}
+
+			set
+			{
+                SettingsGroups.Single(s => s.Id == SettingGroupNames.MaxII).Data[nameof(GainLimit)] = value;
+			}
+		}
+
 		public string Max2ComPort
 		{
 			get

@@ -141,6 +141,8 @@ namespace ElneRa.Measuring.ViewModels
                 SelectedReference = null;
             }
 
+            var p = _projectsService.GetProjectFromId(bolt.ProjectReference);
+            if (p != null) p.Version++;
             _projectsService.SaveAll();
             // Raised so bindings re-read the bolt's altered Elongations.
             RaisePropertyChanged("Bolt");

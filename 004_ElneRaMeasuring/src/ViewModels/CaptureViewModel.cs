@@ -1030,14 +1030,15 @@ namespace ElneRa.Measuring.ViewModels
         {
             ViewOnly = false;
             BoltInView = container.Bolt;
-            ParentGroup = container.ProjectGroup;
+            // The bolt is judged against its own group, whichever list it was measured from.
+            ParentGroup = _projectsService.GetProjectGroupFromReference(BoltInView.ParentGroupReference);
             // A pre-measure has no group and no project; a project's list sends its project.
-            Project = ParentGroup == null ? container.Project : _projectsService.GetProjectFromId(ParentGroup.ProjectReference);
+            Project = container.ProjectGroup == null ? container.Project : _projectsService.GetProjectFromId(container.ProjectGroup.ProjectReference);
             BoltName = BoltInView.BoltDisplayName;
             BoltLastMeasurement = BoltInView.LastMeasurementTime;
             // Comments are offered only once the bolt has a reference, and never in the
             // pre-measure flow.
-            ShowCaptureAndComment = BoltInView.Reference != null; //Only allow comments after reference
+            ShowCaptureAndComment = !BoltInView.NoMeasurements; //Only allow comments after reference
             ShowDelayInfo = true;
             ShowWidthInfo = true;
             if (PreMeasureCode != null)
@@ -1134,9 +1135,10 @@ namespace ElneRa.Measuring.ViewModels
 
                 Correlation = Math.Abs(thread.Correlation.GetValueOrDefault(0.0));
                 Temperature = thread.Temperature.GetValueOrDefault(0.0);
-                // Capturing needs a valid signal and a correlation strictly above the configured
-                // threshold. A value equal to the threshold is not enough.
-                CanCapture = IsValid && Correlation > _settingsService.CaptureThreshold;
+                // Capturing needs a valid signal and, unless quality is ignored, a correlation
+                // strictly above the configured threshold. A value equal to the threshold is not
+                // enough.
+                CanCapture = IsValid && (_settingsService.IgnoreQuality || Correlation > _settingsService.CaptureThreshold);
             });
 
             // Each property setter sends its value back to the thread. Copying only changed values

@@ -281,10 +281,6 @@ namespace ElneRa.Measuring.ViewModels
         sb.Append(Bolts.First().NrWashers);
         sb.Append(" / ");
         sb.Append(Bolts.First().SpringConstant);
-        // Removes the last two characters of the text, which are the end of the spring constant
-        // value, not a separator.
-        sb.Length--;
-        sb.Length--;
         BoltData = sb.ToString();
       }
       RaisePropertyChanged("CanTagAll");
@@ -352,6 +348,8 @@ namespace ElneRa.Measuring.ViewModels
         // while SelectedBolt.Tag still holds it.
         _premeasureRepository.UndoUsedBolt(SelectedBolt.Tag);
         SelectedBolt.DeleteData();
+        var p = _projectsService.GetProjectFromId(SelectedBolt.ProjectReference);
+        if (p != null) p.Version++;
         _projectsService.SaveAll();
         RaisePropertyChanged("CanTagAll");
       }
@@ -390,9 +388,9 @@ namespace ElneRa.Measuring.ViewModels
 
     private void TagForHighlightReceivedEventHandler(string code)
     {
-      // SingleOrDefault throws if two bolts share the tag. An unknown tag only ends the
-      // subscription, with no beep and no selection.
-      if (Bolts.SingleOrDefault(b => b.Tag == code) is Bolt)
+      // SingleOrDefault throws if two bolts share the tag. An unknown or empty tag (Back, a
+      // timed-out scan) only ends the subscription, with no beep and no selection.
+      if (!string.IsNullOrEmpty(code) && Bolts.SingleOrDefault(b => b.Tag == code) is Bolt)
       {
         Console.Beep();
         SelectedBolt = Bolts.SingleOrDefault(b => b.Tag == code);
@@ -459,9 +457,9 @@ namespace ElneRa.Measuring.ViewModels
       SortingByMeasured = false;
       SortingByHighGain = false;
       // Each sort replaces the collection with a stable reorder of the current order, so bolts
-      // with the same key keep their previous relative order. This one puts tagged bolts first,
-      // because true sorts after false and the order is descending.
-      Bolts = new ObservableCollection<Bolt>(Bolts.OrderByDescending(b => b.HasTag));
+      // with the same key keep their previous relative order. This one puts untagged bolts first,
+      // because false sorts before true.
+      Bolts = new ObservableCollection<Bolt>(Bolts.OrderBy(b => b.HasTag));
     }
 
     private void RaiseSortByNoMeasurement()
@@ -488,9 +486,9 @@ namespace ElneRa.Measuring.ViewModels
       SortingByNoMeasurement = false;
       SortingByMeasured = false;
       SortingByHighGain = true;
-      // Bolts whose last gain is at or below the capture threshold come first, and those above it
-      // go last.
-      Bolts = new ObservableCollection<Bolt>(Bolts.OrderBy(b => b.LastGain > _settingsService.CaptureThreshold));
+      // Bolts whose last gain is above the gain limit come first, and those at or below it go
+      // last.
+      Bolts = new ObservableCollection<Bolt>(Bolts.OrderBy(b => b.LastGain <= _settingsService.GainLimit));
     }
   }
 }

@@ -135,7 +135,8 @@ namespace ElneRa.Measuring.ViewModels
 
         /// <summary>
         /// The order of checks sets mode precedence: scan for measurement, then highlight, then
-        /// premeasure, retag and assignment. The first two take any code and leave at once.
+        /// premeasure (while retagging only a used one, to report it), retag and assignment. The
+        /// first two take any code and leave at once.
         /// </summary>
         private void TagReceivedEventHandler(string code)
         {
@@ -165,7 +166,7 @@ namespace ElneRa.Measuring.ViewModels
                     Console.Beep();
                     // SingleOrDefault throws if two premeasure entries carry the same tag.
                     Bolt premeasureBolt = _premeasureRepository.GetAllLocally().SingleOrDefault(b => b.Tag == code);
-                    if (premeasureBolt != null)
+                    if (premeasureBolt != null && (_retagBolt == null || premeasureBolt.UsedInGroup))
                     {
                         // A premeasure entry already used in a group is not applied again. The
                         // message is shown and hidden by a new 15-second one-shot timer on each
@@ -304,6 +305,9 @@ namespace ElneRa.Measuring.ViewModels
             _lastTag = code;
             if (CurrentBolt == null)
             {
+                Project projectWithBolt = _projectsService.Projects.SingleOrDefault(p => p.BoltDescendants.Any(b => b.Tag == _lastTag));
+                if(projectWithBolt != null) projectWithBolt.Version++;
+                _projectsService.SaveAll();
                 Exit();
                 return true;
             }
@@ -326,6 +330,12 @@ namespace ElneRa.Measuring.ViewModels
         {
             _codeForMeasurement = null;
             // Tags given before leaving early are kept; a full round saves when the last is given.
+            // Only tagging offers untagged bolts, so a tagged one among them was tagged here.
+            if (Bolts.Any(b => b.HasTag))
+            {
+                Project projectWithBolt = _projectsService.Projects.SingleOrDefault(p => p.BoltDescendants.Any(b => b.Tag == _lastTag));
+                if(projectWithBolt != null) projectWithBolt.Version++;
+            }
             _projectsService.SaveAll();
             Exit();
         }
