@@ -248,8 +248,7 @@ namespace ElneRa.Measuring.ViewModels
                             // SingleOrDefault throws if two projects hold that tag.
                             if (CurrentBolt == null)
                             {
-                                Project projectWithBolt = _projectsService.Projects.SingleOrDefault(p => p.BoltDescendants.Any(b => b.Tag == _lastTag));
-                                if(projectWithBolt != null) projectWithBolt.Version++;
+                                RaiseVersionOfProjectWithLastTag();
                                 _projectsService.SaveAll();
                                 Exit();
                                 return;
@@ -305,8 +304,7 @@ namespace ElneRa.Measuring.ViewModels
             _lastTag = code;
             if (CurrentBolt == null)
             {
-                Project projectWithBolt = _projectsService.Projects.SingleOrDefault(p => p.BoltDescendants.Any(b => b.Tag == _lastTag));
-                if(projectWithBolt != null) projectWithBolt.Version++;
+                RaiseVersionOfProjectWithLastTag();
                 _projectsService.SaveAll();
                 Exit();
                 return true;
@@ -326,6 +324,15 @@ namespace ElneRa.Measuring.ViewModels
             _projectsService.SaveAll();
         }
 
+        /// <summary>
+        /// SingleOrDefault throws if two projects hold the last tag.
+        /// </summary>
+        private void RaiseVersionOfProjectWithLastTag()
+        {
+            Project projectWithBolt = _projectsService.Projects.SingleOrDefault(p => p.BoltDescendants.Any(b => b.Tag == _lastTag));
+            if(projectWithBolt != null) projectWithBolt.Version++;
+        }
+
         private void RaiseBackCommand()
         {
             _codeForMeasurement = null;
@@ -333,8 +340,7 @@ namespace ElneRa.Measuring.ViewModels
             // Only tagging offers untagged bolts, so a tagged one among them was tagged here.
             if (Bolts.Any(b => b.HasTag))
             {
-                Project projectWithBolt = _projectsService.Projects.SingleOrDefault(p => p.BoltDescendants.Any(b => b.Tag == _lastTag));
-                if(projectWithBolt != null) projectWithBolt.Version++;
+                RaiseVersionOfProjectWithLastTag();
             }
             _projectsService.SaveAll();
             Exit();
