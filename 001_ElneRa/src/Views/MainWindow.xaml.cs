@@ -76,7 +76,9 @@ namespace ElneRa.Views
             MainArea.Visibility = Visibility.Hidden;
             
             // A logout begun elsewhere is carried out by signing out of the embedded web page
-            // session.
+            // session. This runs again after each logout, so an earlier subscription is dropped
+            // first and the handler runs once per request.
+            _eventAggregator.GetEvent<LogoutBeginEvent>().Unsubscribe(this.RaiseBeginLogout);
             _eventAggregator.GetEvent<LogoutBeginEvent>().Subscribe(this.RaiseBeginLogout);
             
             SetupTime();
@@ -97,6 +99,9 @@ namespace ElneRa.Views
             // Rounds down to the start of the current minute, then adds one. For example,
             // 10:15:42.3 becomes 10:15:00 and then 10:16:00.
             var nextMinute = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMinute)).AddMinutes(1);
+
+            // A clock started before a logout is stopped, so only one timer ticks.
+            _minuteTimer?.Stop();
 
             // The timer is only exact after it has initially fired, so we
             // have to make the first tick happen at the right time. The
@@ -196,7 +201,8 @@ namespace ElneRa.Views
         private void Start()
         {
             // Listening for LogoutEvent lets a logout from any module return the window to the
-            // login area.
+            // login area. Each log-in runs this again, so an earlier subscription is dropped first.
+            _eventAggregator.GetEvent<LogoutEvent>().Unsubscribe(this.LogoutEventHandler);
             _eventAggregator.GetEvent<LogoutEvent>().Subscribe(this.LogoutEventHandler);
             StartUpArea.Visibility = Visibility.Hidden;
             LoginArea.Visibility = Visibility.Hidden;
