@@ -146,9 +146,9 @@ namespace ElneRa.Calibration.ViewModels
         private void RaiseCaptureAndCommentCommand()
         {
             // Read in Max2ThreadCompleted to decide whether the comment dialog runs before the
-            // result is published.
+            // result is published. Does nothing while no thread is running.
             _CommentAfterCapture = true;
-            _max2Thread.Capture();
+            _max2Thread?.Capture();
             CorrelationValues.Clear();
         }
 
@@ -175,23 +175,23 @@ namespace ElneRa.Calibration.ViewModels
 
         private void CaptureAndCommentDialogCallback(IDialogResult obj)
         {
-            // Publishes whatever the dialog returned, so closing it without OK still completes the
-            // capture.
+            // The dialog's answer is not read: the result made on navigation is published, so
+            // closing it without OK still completes the capture.
             CorrelationValues.Clear();
             _eventAggregator.GetEvent<CaptureDoneEvent>().Publish(_captureResult);
         }
         private void RaiseCaptureCommand()
         {
             _CommentAfterCapture = false;
-            _max2Thread.Capture();
+            _max2Thread?.Capture();
             CorrelationValues.Clear();
         }
 
         private void RaiseAutoSetCommand()
         {
-            if (ReferenceCapture)
+            if (ReferenceCapture && _max2Thread != null)
             {
-                // Auto-set is only honoured for a reference capture.
+                // Auto-set is only honoured for a reference capture with a running thread.
                 _max2Thread.AutoSet = true;
             }
         }
@@ -199,8 +199,8 @@ namespace ElneRa.Calibration.ViewModels
         private void RaiseCancelCommand()
         {
             // DoCancel drops the reference right after this, but the completion handler still gets
-            // the thread through its sender.
-            _max2Thread.CancelAsync();
+            // the thread through its sender. With no thread running, only the pop-up is closed.
+            _max2Thread?.CancelAsync();
 
             DoCancel();
         }
@@ -540,7 +540,7 @@ namespace ElneRa.Calibration.ViewModels
             catch (Exception ex)
             {
 
-                _logger.LogError("When doing StartThread an error occured", ex);
+                _logger.LogError(ex, "When doing StartThread an error occured");
                 // Rethrown. When started from OnNavigatedTo it ends up in that method's catch and
                 // is logged there.
                 throw;

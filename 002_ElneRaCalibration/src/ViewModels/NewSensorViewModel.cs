@@ -117,7 +117,8 @@ namespace ElneRa.Calibration.ViewModels
 
         private void Exit()
         {
-
+            // Subscribed again in OnNavigatedTo, so the closed popup is not kept by the sensor.
+            Sensor.PropertyChanged -= Sensor_PropertyChanged;
             ApplicationCommands.ClosePopUpCommand.Execute(this);
         }
     }

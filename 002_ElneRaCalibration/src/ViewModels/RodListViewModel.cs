@@ -204,7 +204,7 @@ namespace ElneRa.Calibration.ViewModels
 				trashRod.Reason = obj.Parameters.GetValue<string>("Reason");
 				_calibrationService.RemoveRod(trashRod);
 				_calibrationService.Rods.Remove(SelectedRod);
-				selectedRod = null;
+				SelectedRod = null;
             }
 		}
 
@@ -215,8 +215,9 @@ namespace ElneRa.Calibration.ViewModels
 			// The subtitle shows the current tag, before it is replaced.
 			container.SubTitle = $"Scan tag for Rod {SelectedRod.SerialNumber} that will replace {SelectedRod.Tag} ";
 
+			// The token travels with the container, so leaving the scan modal removes the handler.
+			container.SubscriptionToken = _eventAggregator.GetEvent<TagForHighlightReceivedEvent>().Subscribe(TagNewRodTag);
 			ApplicationCommands.ScanTagPopUpCommand.Execute(new Tuple<string, INavigationPayload>("ScanTagModal", container));
-			_eventAggregator.GetEvent<TagForHighlightReceivedEvent>().Subscribe(TagNewRodTag);
 		}
 		
 		void TagNewRodTag(string tag)

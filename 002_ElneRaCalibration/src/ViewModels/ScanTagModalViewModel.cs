@@ -134,6 +134,11 @@ namespace ElneRa.Calibration.ViewModels
                 case ScanTagModalEventEnum.Change:
                     UpdateTextFromCanTagModalContainer(scanTagModalContainer);
                     break;
+                case ScanTagModalEventEnum.Error:
+                    // Only the message changes; the token stays, so the next tag is still handled.
+                    ErrorMessage = scanTagModalContainer.ErrorMessage;
+                    break;
+                case ScanTagModalEventEnum.Done:
                 case ScanTagModalEventEnum.Close:
                     Exit();
                     break;
@@ -173,13 +178,14 @@ namespace ElneRa.Calibration.ViewModels
 
         /// <summary>
         /// Scanning restarts after each tag so the next tag can be read without reopening the
-        /// pop-up.
+        /// pop-up. It restarts before the tag is passed on, so a subscriber that closes the pop-up
+        /// cancels the new scan through Exit.
         /// </summary>
         private void TagReceivedEventHandler(string code)
         {
             Console.Beep();
-            _eventAggregator.GetEvent<TagForHighlightReceivedEvent>().Publish(code);
             _scanTagService.StartScan();
+            _eventAggregator.GetEvent<TagForHighlightReceivedEvent>().Publish(code);
         }
 
         /// <summary>
