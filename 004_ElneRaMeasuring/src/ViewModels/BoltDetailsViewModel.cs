@@ -72,9 +72,13 @@ namespace ElneRa.Measuring.ViewModels
                 CanDelete = true;
                 if (value != null)
                 {
-                    // Mirror of the rule in SelectedMeasurement. Unlike that setter, this one
-                    // never resets CanDelete to false on null.
+                    // Mirror of the rule in SelectedMeasurement.
                     SelectedMeasurement = null;
+                }
+
+                if (value == null && SelectedMeasurement == null)
+                {
+                    CanDelete = false;
                 }
 
                 RaisePropertyChanged(nameof(CanView));
@@ -183,8 +187,9 @@ namespace ElneRa.Measuring.ViewModels
         }
         
          /// <summary>
-         /// async void: the bolt is assigned before the await, but the breadcrumb and containing
-         /// project are only set after user lookups finish.
+         /// async void: the bolt and its containing project are assigned before the await, but the
+         /// breadcrumb is only set after user lookups finish; a failed lookup leaves the names as
+         /// they were.
          /// </summary>
          public override async void OnNavigatedTo(NavigationContext navigationContext)
          {
@@ -192,17 +197,24 @@ namespace ElneRa.Measuring.ViewModels
              var container = navigationContext.Parameters[NavigationParameterNames.Payload] as BoltDetailsNavigationContainer;
              if (container == null) return;
              Bolt = container.SelectedBolt;
+             ContainingProject = _projectsService.GetProjectFromId(Bolt.ProjectReference);
              var dic = new Dictionary<string,string>();
              // User names are only looked up online; offline, AuditInfoClear is left as it was.
              if (ConnectivityService.DoWeHaveInternetConnection(1000))
              {
-                 await PopulateAuditInfo(dic);
+                 try
+                 {
+                     await PopulateAuditInfo(dic);
+                 }
+                 catch (Exception e)
+                 {
+                     Logger.Log("Could not look up the users of the readings", e);
+                 }
              }
 
 
              RaisePropertyChanged(nameof(Bolt));
              SetBreadcrumb();
-             ContainingProject = _projectsService.GetProjectFromId(Bolt.ProjectReference);
          }
 
          /// <summary>

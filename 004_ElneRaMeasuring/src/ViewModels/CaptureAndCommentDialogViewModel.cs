@@ -31,8 +31,8 @@ namespace ElneRa.Measuring.ViewModels
         {
 
             // Comments of ten characters or fewer are rejected silently and the dialog stays open;
-            // this matches CommentIsValid. Comment must not be null here.
-            if (Comment.Length <= 10) return;
+            // this matches CommentIsValid. Nothing typed (null) is rejected the same way.
+            if (Comment == null || Comment.Length <= 10) return;
             var result = ButtonResult.OK;
 
             if (_bolt.LastMeasurement != null)

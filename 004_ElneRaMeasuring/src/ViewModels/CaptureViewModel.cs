@@ -844,7 +844,7 @@ namespace ElneRa.Measuring.ViewModels
                 data = ms.ToArray();
             }
 
-            var image = Image.Load(data);
+            using var image = Image.Load(data);
             // The label is drawn at the bottom right with an 18 px margin. A 1920×1080 frame with
             // a 600×50 label puts the label's top-left corner at (1302, 1012).
             image.Mutate(x => x.DrawText(text, font, new Color(Rgba32.ParseHex("#FFFFFFEE")), new SixLabors.ImageSharp.PointF(image.Width - rect.Width - 18, image.Height - rect.Height - 18)));

@@ -88,6 +88,7 @@ namespace ElneRa.Measuring.ViewModels
       _premeasureRepository = premeasureRepository;
       _eventAggregator.GetEvent<CaptureDoneEvent>().Subscribe(CaptureDoneEventHandler);
       _eventAggregator.GetEvent<CaptureCancelledEvent>().Subscribe(CaptureCancelledEventHandler);
+      _retagtStatusTimer.Elapsed += (object sender, ElapsedEventArgs args) => { RetagMessage = null; _retagtStatusTimer.Stop(); };
     }
 
 
@@ -226,10 +227,8 @@ namespace ElneRa.Measuring.ViewModels
       {
         RetagMessage = $"We retaged {SelectedBolt.BoltDisplayName} from {_weAreRetagging} to {SelectedBolt.Tag}";
         _weAreRetagging = string.Empty;
+        // The timer's one Elapsed handler, attached in the constructor, clears the message.
         _retagtStatusTimer.Start();
-        // Each retag adds another Elapsed handler to the same timer, so the handlers build up
-        // across retags.
-        _retagtStatusTimer.Elapsed += (object sender, ElapsedEventArgs args) => { RetagMessage = null; _retagtStatusTimer.Stop(); };
       }
 
       SetBreadcrumb();

@@ -111,10 +111,10 @@ namespace ElneRa.Measuring.ViewModels
 
         private void CheckValidity()
         {
-            // Max throws when Bolts is empty. Example: counts 3, 3, 2 give a maximum of 3, so the
-            // counts are not all the same, and the comment then needs at least 11 characters
-            // (whitespace counts).
-            int maxNumberOfMeasurements = Bolts.Max(b => b.NumberOfMeasurements);
+            // A group without bolts counts as all the same. Example: counts 3, 3, 2 give a maximum
+            // of 3, so the counts are not all the same, and the comment then needs at least 11
+            // characters (whitespace counts).
+            int maxNumberOfMeasurements = Bolts.Select(b => b.NumberOfMeasurements).DefaultIfEmpty().Max();
             bool areAllTheSame = Bolts.All(bolt => bolt.NumberOfMeasurements == maxNumberOfMeasurements);
             if (areAllTheSame)
             {

@@ -272,7 +272,7 @@ namespace ElneRa.Measuring.ViewModels
             CurrentBolt.HasTag = true;
             CurrentBolt.Tag = code;
             Bolt premeasureBoltCopy = premeasureBolt.Clone();
-            if (premeasureBoltCopy.Id == Guid.Empty) CurrentBolt.Id = Guid.NewGuid();
+            if (CurrentBolt.Id == Guid.Empty) CurrentBolt.Id = Guid.NewGuid();
             if (CurrentBolt.BoltSize == BoltSizes.NotSelected) CurrentBolt.BoltSize = premeasureBoltCopy.BoltSize;
             if (CurrentBolt.BoltType == BoltTypes.NotSelected) CurrentBolt.BoltType = premeasureBoltCopy.BoltType;
             if (CurrentBolt.Material == Materials.NotSelected) CurrentBolt.Material = premeasureBoltCopy.Material;
@@ -347,13 +347,14 @@ namespace ElneRa.Measuring.ViewModels
         }
 
         /// <summary>
-        /// Scanning is cancelled and the tag subscription removed before state is reset, so no
+        /// Scanning is cancelled and the subscriptions removed before state is reset, so no
         /// further scan reaches the handler during navigation.
         /// </summary>
         private void Exit()
         {
             _scanTagService.CancelScan();
             _eventAggregator.GetEvent<TagReceivedEvent>().Unsubscribe(_tagReceivedEventToken);
+            _eventAggregator.GetEvent<CouldNotConnectRFIDEvent>().Unsubscribe(RaiseCouldNotConnectRFIDEvent);
             _retagBolt = null;
             _retagProjectId = Guid.Empty;
             Message = null;
@@ -404,7 +405,7 @@ namespace ElneRa.Measuring.ViewModels
         #region Methods
 
         /// <summary>
-        /// Subscriptions are made on every arrival and the tag subscription is removed in Exit.
+        /// Subscriptions are made on every arrival and removed in Exit.
         /// _returnToGroup and the code are cleared so a previous visit's group or measure scan is not
         /// reused.
         /// </summary>
