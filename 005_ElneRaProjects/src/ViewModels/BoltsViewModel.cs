@@ -144,6 +144,9 @@ namespace ElneRa.Projects.ViewModels
                     group.Bolts.Add(newBolt);
                 }
             }
+            var project = _projectsService.GetProjectFromId(SubGroups.First().ProjectReference);
+            if (project != null) project.Version++;
+            _projectsService.SaveAll();
             Exit(SourceProject);
         }
 

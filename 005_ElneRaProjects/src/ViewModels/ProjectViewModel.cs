@@ -199,8 +199,10 @@ namespace ElneRa.Projects.ViewModels
 		private void StopCapture()
 		{
 			Console.Beep();
+			// Ended before the first frame arrived: there is nothing to save.
+			if (VideoFrame == null) { DoingCapture = false; return; }
 			JpegBitmapEncoder encoder = new JpegBitmapEncoder();
-			// Encodes whatever frame VideoFrame holds at this moment, so it must not be null.
+			// Encodes whatever frame VideoFrame holds at this moment.
 			encoder.Frames.Add(BitmapFrame.Create(VideoFrame));
 			var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory +@"\ImageForUpload\" );
 			if(!dir.Exists)

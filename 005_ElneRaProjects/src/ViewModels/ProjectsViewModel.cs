@@ -176,7 +176,7 @@ namespace ElneRa.Projects.ViewModels
 
         private void DeleteDialogCallback(IDialogResult obj)
         {
-            if (obj.Result == ButtonResult.OK)
+            if (obj.Result == ButtonResult.OK && SelectedProject != null)
             {
                 // Tags are freed while the project is still in the list, so its bolts can be
                 // reused elsewhere. SaveAll then writes the removal.
