@@ -55,25 +55,30 @@ namespace ElneRa.Sync
             if (locals.Any())
             {
                 List<FileParameter> files = new List<FileParameter>();
-
-                foreach (var local in locals)
+                try
                 {
-                    var fs = new System.IO.FileStream(local, System.IO.FileMode.Open);
+                    foreach (var local in locals)
+                    {
+                        var fs = new System.IO.FileStream(local, System.IO.FileMode.Open);
 
-                    // Uses the part after the last backslash as the upload file name, e.g.
-                    // "C:\a\ImageForUpload1.jpg" gives "ImageForUpload1.jpg".
-                    var split = local.Split('\\').Last();
-                    files.Add(new FileParameter(fs, split, "image/jpg"));
+                        // Uses the part after the last backslash as the upload file name, e.g.
+                        // "C:\a\ImageForUpload1.jpg" gives "ImageForUpload1.jpg".
+                        var split = local.Split('\\').Last();
+                        files.Add(new FileParameter(fs, split, "image/jpg"));
+                    }
+
+                    await _apiService.UploadImage(cloudProjectGroup.Id, files);
+                    // Entries are removed only after UploadImage returns, so a throwing upload leaves
+                    // them in the list.
+                    foreach (var local in locals)
+                        projectGroup.DocumentationImages.Remove(local);
                 }
-
-                await _apiService.UploadImage(cloudProjectGroup.Id, files);
-                // Entries are removed only after UploadImage returns, so a throwing upload leaves
-                // them in the list.
-                foreach (var local in locals)
-                    projectGroup.DocumentationImages.Remove(local);
-                foreach (var file in files)
+                finally
                 {
-                    file.Data.Dispose();
+                    foreach (var file in files)
+                    {
+                        file.Data.Dispose();
+                    }
                 }
             }
         }

@@ -143,15 +143,15 @@ namespace ElneRa.Sync.ViewModels
         private static object lockObj = new object();
 
         /// <summary>
-        /// Hands out 0, 1, 2... across all instances under a lock, so parallel download tasks each
-        /// get a distinct progress number.
+        /// Hands out 1, 2, 3... across all instances under a lock, so parallel download tasks each
+        /// get a distinct progress number; each sync down starts again from 1.
         /// </summary>
         public static int GetNextValue()
         {
             int result;
             lock (lockObj)
             {
-                result = COUNTER++;
+                result = ++COUNTER;
             }
 
             return result;
@@ -358,8 +358,9 @@ namespace ElneRa.Sync.ViewModels
                 }
                 Assessing = false;
             }
-            catch (ApiException e)
+            catch (Exception e) when (e is ApiException || e is HttpRequestException)
             {
+                Assessing = false;
                 var parameters = new DialogParameters();
                 parameters.Add("Text", e.Message);
                 dialogService.ShowDialog("ErrorDialog", parameters, null);
@@ -377,6 +378,7 @@ namespace ElneRa.Sync.ViewModels
             try
             {
                 _downloads.Clear();
+                lock (lockObj) COUNTER = 0;
                 // Conflict and Server projects are both removed locally and then fetched again, so
                 // on a conflict the server copy replaces the local one.
                 var toDownload = Assessments.Where(a => a.State == State.Conflict || a.State == State.Server).Select(p => p.ProjectId).ToArray();
@@ -433,7 +435,7 @@ namespace ElneRa.Sync.ViewModels
                         Debug.WriteLine($"dis {cnt}");
 
                         // Not awaited, so progress updates may apply out of order; the first task
-                        // to finish reports 0.
+                        // to finish reports 1.
                         Application.Current.Dispatcher.InvokeAsync(() => ProgressBarValue = cnt);
                     }));
                 }
