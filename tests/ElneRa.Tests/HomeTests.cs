@@ -140,6 +140,19 @@ namespace ElneRa.Tests
         }
 
         [Fact]
+        public void GroupChosenOnASecondVisitIsMeasuredOnce()
+        {
+            var start = new StartMeasuringViewModel(_commands, _eventAggregator, new ScanTagService(_eventAggregator, _settings), _projectsService);
+
+            start.OnNavigatedTo(Navigation(null));
+            start.BackCommand.Execute();
+            start.OnNavigatedTo(Navigation(null));
+            _eventAggregator.GetEvent<GroupItemSelectedEvent>().Publish(null);
+
+            Assert.Equal("MeasuringView", Assert.Single(_payloadNavigations).Item1);
+        }
+
+        [Fact]
         public void BlankProjectFilterSuggestsNothing()
         {
             _projectsService.Projects = new ObservableCollection<Project> { new Project("Tower 7") };

@@ -125,10 +125,11 @@ namespace ElneRa.Home.ViewModels
 
             Console.Beep();
 
-            // Scanning stops and the handler is unsubscribed before navigation, so only the first
-            // valid tag is used.
+            // Scanning stops and the handlers are unsubscribed before navigation, so only the first
+            // valid tag is used and changes to the bolt handed on do not start a scan again.
             _scanTagService.CancelScan();
 
+            Bolt.PropertyChanged -= OnBoltPropertyChanged;
             Bolt.Tag = code;
 
             var payload = new CaptureNavigationContainer { PreMeasureCode = code, Bolt = Bolt };
@@ -146,8 +147,9 @@ namespace ElneRa.Home.ViewModels
 
             base.OnNavigatedTo(navigationContext);
             // Subscribes again on every visit. Only the token of the latest subscription is kept
-            // for unsubscribing.
+            // for unsubscribing; the pen subscription of the last visit is removed first.
             _tagReceivedEventToken = _eventAggregator.GetEvent<TagReceivedEvent>().Subscribe(HandleTagReceivedEvent);
+            _eventAggregator.GetEvent<CouldNotConnectRFIDEvent>().Unsubscribe(RaiseCouldNotConnectRFIDEvent);
             _eventAggregator.GetEvent<CouldNotConnectRFIDEvent>().Subscribe(RaiseCouldNotConnectRFIDEvent);
 
 

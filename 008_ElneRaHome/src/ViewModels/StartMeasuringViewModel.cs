@@ -160,10 +160,13 @@ namespace ElneRa.Home.ViewModels
             base.OnNavigatedTo(navigationContext);
             // Each visit starts with no project selected and a new scan.
             SelectedProject = null;
+            _eventAggregator.GetEvent<GroupItemSelectedEvent>().Unsubscribe(GroupItemSelectedEventHandler);
             _eventAggregator.GetEvent<GroupItemSelectedEvent>().Subscribe(GroupItemSelectedEventHandler);
-            // All three subscriptions are added on every visit. Only the tag subscription keeps a
-            // token.
+            // All three subscriptions are added on every visit. The group and pen subscriptions of
+            // the last visit are removed first; the tag subscription keeps a token that each way
+            // out of this view unsubscribes.
             _tagReceivedEventToken = _eventAggregator.GetEvent<TagReceivedEvent>().Subscribe(HandleTagReceivedEvent);
+            _eventAggregator.GetEvent<CouldNotConnectRFIDEvent>().Unsubscribe(RaiseCouldNotConnectRFIDEvent);
             _eventAggregator.GetEvent<CouldNotConnectRFIDEvent>().Subscribe(RaiseCouldNotConnectRFIDEvent);
 
             _scanTagService.StartScan();
