@@ -216,13 +216,13 @@ namespace ElneRa.Settings.ViewModels
             set
             {
                 // A decimal comma is turned into a point so the text parses under the invariant
-                // culture. The text is sent to the gauge before it is parsed.
+                // culture. Text that is not a number is neither sent to the gauge nor stored.
                 value = value.Replace(',','.');
                 // If the gauge is unreachable or the exchange fails, neither the service nor the
                 // field changes, and the getter keeps showing the stored value.
-                if (UpdateMax2("VELOCITY {0}\r\n", value))
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var velocity) && UpdateMax2("VELOCITY {0}\r\n", value))
                 {
-                    _settingsService.Velocity = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                    _settingsService.Velocity = velocity;
                     SetProperty(ref _velocity, _settingsService.Velocity);
                 }
             }
@@ -236,9 +236,9 @@ namespace ElneRa.Settings.ViewModels
             set
             {
                 value = value.Replace(',', '.');
-                if (UpdateMax2("STRESS {0}\r\n", value))
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var stressFtc) && UpdateMax2("STRESS {0}\r\n", value))
                 {
-                    _settingsService.StressFtc = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                    _settingsService.StressFtc = stressFtc;
                     SetProperty(ref _stressFtc, _settingsService.StressFtc);
                 }
             }
@@ -252,9 +252,9 @@ namespace ElneRa.Settings.ViewModels
             set
             {
                 value = value.Replace(',', '.');
-                if (UpdateMax2("TEMPCOEF {0}\r\n", value))
+                if (double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var tempCoef) && UpdateMax2("TEMPCOEF {0}\r\n", value))
                 {
-                    _settingsService.TempCoef = Convert.ToDouble(value, CultureInfo.InvariantCulture);
+                    _settingsService.TempCoef = tempCoef;
                     SetProperty(ref _tempCoef, _settingsService.TempCoef);
                 }
             }
@@ -485,7 +485,7 @@ namespace ElneRa.Settings.ViewModels
         /// The command carries a {0} placeholder for arg and ends in CR LF. The message box appears
         /// only when the port is not open and a new connection also fails. A command the gauge
         /// refuses (NG) or leaves unanswered, and any exception from the exchange, return false
-        /// with no message.
+        /// with no message; the exception is logged.
         /// </summary>
         public bool UpdateMax2(string command, string arg)
         {
@@ -501,8 +501,9 @@ namespace ElneRa.Settings.ViewModels
             {
                 return _max2Serial.ReadString(command,arg) != null;
             }
-            catch(Exception)
+            catch(Exception e)
             {
+                Logger.Log("Could not send a setting to the Max II", e);
                 return false;
             }
         }
