@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using ElneRa.Core.Models;
 using ElneRa.Projects.ViewModels;
@@ -34,6 +35,24 @@ namespace ElneRa.Tests
             Assert.Equal(430, code.Nom_Bolt_Length_mm);
             Assert.Equal(510f, code.Bolt_kN_max_pretension);
             Assert.Equal(2500f, code.Bolt_liniar_relationship_kN_mm);
+        }
+
+        [Fact]
+        public void DecimalsAreReadWithAPointOnAMachineSetToDecimalCommas()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var fields = Fields();
+                fields[14] = "512.5";
+
+                Assert.Equal(512.5f, Scan(fields).Bolt_kN_max_pretension);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

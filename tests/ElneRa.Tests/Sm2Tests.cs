@@ -22,6 +22,15 @@ namespace ElneRa.Tests
         }
 
         [Fact]
+        public void SetupWordGivesDisplayModeAndAlarm()
+        {
+            // Display mode 2 in bits 8-10, alarm 3 in bits 6-7.
+            var reading = new Reading(Bin(WriteReading(40e-6f, setup: 0x02C0)), 0, 1, 0);
+
+            Assert.Equal((2, 3), (reading.displayMode, reading.alarmOn));
+        }
+
+        [Fact]
         public void ReadingWithBadHeaderChecksumIsDeletedAndTheNextStaysAligned()
         {
             var bin = Bin(WriteReading(40e-6f, badHeaderCrc: true), WriteReading(41e-6f));
@@ -145,11 +154,12 @@ namespace ElneRa.Tests
 
         // Only the header block's values matter here; the wave block is zero but for the system
         // velocity, which the gauge keeps equal to V.
-        private static byte[] WriteReading(float tof, bool badHeaderCrc = false, bool badWaveCrc = false)
+        private static byte[] WriteReading(float tof, bool badHeaderCrc = false, bool badWaveCrc = false, uint setup = 0)
         {
             var header = new MemoryStream();
             var writer = new BinaryWriter(header);
-            writer.Write(new byte[14]);
+            writer.Write(setup);
+            writer.Write(new byte[10]);
             foreach (float value in new[] { tof, 20f, 0f, 0f, 5900f, 0f, 0f, 0f, 0f, 0f, 0f })
             {
                 writer.Write(value);

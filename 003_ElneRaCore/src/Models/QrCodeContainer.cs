@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace ElneRa.Core.Models
@@ -23,18 +24,18 @@ namespace ElneRa.Core.Models
             Mark = flat.MetaData[4];
             Bolt_Group_Path= flat.MetaData[5];
             Name_Of_Bolt_Group = flat.MetaData[6];
-            // int.Parse and float.Parse throw on empty or non-numeric fields and use the current
-            // culture, so a decimal comma or point may parse differently on other machines.
+            // int.Parse and float.Parse throw on empty or non-numeric fields. Decimals are read
+            // with a decimal point whatever the machine's culture.
             Number_of_Bolts = int.Parse(flat.MetaData[7]);
             Number_of_Tags = int.Parse(flat.MetaData[8]);
             Bolt_M_size = flat.MetaData[9];
             Bolt_Material_Grade = flat.MetaData[10];
             Bolt_Type = flat.MetaData[11];
             Nom_Bolt_Length_mm = int.Parse(flat.MetaData[12]);
-            Bolt_kN_min_pretension = float.Parse(flat.MetaData[13]);
-            Bolt_kN_max_pretension = float.Parse(flat.MetaData[14]);
-            Bolt_kN_min_characteristic_pretension = float.Parse(flat.MetaData[15]);
-            Bolt_liniar_relationship_kN_mm = float.Parse(flat.MetaData[16]);
+            Bolt_kN_min_pretension = float.Parse(flat.MetaData[13], CultureInfo.InvariantCulture);
+            Bolt_kN_max_pretension = float.Parse(flat.MetaData[14], CultureInfo.InvariantCulture);
+            Bolt_kN_min_characteristic_pretension = float.Parse(flat.MetaData[15], CultureInfo.InvariantCulture);
+            Bolt_liniar_relationship_kN_mm = float.Parse(flat.MetaData[16], CultureInfo.InvariantCulture);
         }
 
         public string Schema_Version { get; set; }

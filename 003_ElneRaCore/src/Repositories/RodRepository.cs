@@ -78,8 +78,8 @@ namespace ElneRa.Core.Repositories
         #region External
 
         /// <summary>
-        /// Each row is converted with CloudRod.Parse and appended to whatever the cloud list
-        /// already holds. The list is then written to rodsCloud.zip.
+        /// The cloud list is cleared, then each row is converted with CloudRod.Parse and added.
+        /// The list is then written to rodsCloud.zip.
         /// </summary>
         public ObservableCollection<Rod> GetRodsFromExternal()
         {
@@ -87,6 +87,7 @@ namespace ElneRa.Core.Repositories
 
             var rods = _table.ExecuteQuery(query).ToList();
 
+            _cloudRods.Clear();
             foreach (var wsdensor in rods)
             {
                 _cloudRods.Add(wsdensor.Parse());

@@ -82,10 +82,10 @@ namespace ElneRa.Core.Repositories
             // read, and a missing file gives a new empty collection.
             if (CloudCalibrations.Count > 0) return CloudCalibrations;
 
-            var fileinfo = new FileInfo(DefaultPath(fileName));
+            var fileinfo = new FileInfo(DefaultPath(fileNameCloud));
             if (fileinfo.Exists)
             {
-                CloudCalibrations = GetZipedObject<ObservableCollection<SystemCalibration>>(fileName, Key);
+                CloudCalibrations = GetZipedObject<ObservableCollection<SystemCalibration>>(fileNameCloud, KeyCloud);
             }
             else
             {

@@ -41,7 +41,7 @@ namespace ElneRa.Core.Services
                 LoadSensors();
 
             // Cloud lists load only when a connection check within 1000 ms succeeds; otherwise
-            // they stay null and AddRod or AddSensor would throw.
+            // they stay null, and AddRod or AddSensor only write to the cloud.
             if (ConnectivityService.DoWeHaveInternetConnection(1000))
             {
                 if(CloudRods == null)
@@ -131,13 +131,13 @@ namespace ElneRa.Core.Services
         {
             // The cloud write comes first; if it throws, the cached cloud list is left unchanged.
             _rodRepository.AddRodToCloud(rod);
-            CloudRods.Add(rod);
+            CloudRods?.Add(rod);
         }
 
         public void AddSensor(Sensor sensor)
         {
             _sensorRepository.AddSensorToCloud(sensor);
-            CloudSensors.Add(sensor);
+            CloudSensors?.Add(sensor);
         }
 
         /// <summary>

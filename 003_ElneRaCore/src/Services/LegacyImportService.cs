@@ -30,7 +30,7 @@ namespace ElneRa.Core.Services
 			{
 				foreach (var file in fileNames)
 				{
-					using (var inputStream = new FileStream(file, FileMode.Open))
+					using (var inputStream = new FileStream(file, FileMode.Open, FileAccess.Read))
 					{
 						using (var reader = new BinaryReader(inputStream))
 						{

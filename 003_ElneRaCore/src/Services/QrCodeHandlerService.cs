@@ -57,8 +57,18 @@ namespace ElneRa.Core.Services
 
 		public void ParseCode(string barcodeResultText)
 		{
-			QrCodeFlatContainer codeContainer = JsonConvert.DeserializeObject<QrCodeFlatContainer>(barcodeResultText);
-			var container = new QrCodeContainer(codeContainer);
+			QrCodeContainer container;
+			try
+			{
+				QrCodeFlatContainer codeContainer = JsonConvert.DeserializeObject<QrCodeFlatContainer>(barcodeResultText);
+				container = new QrCodeContainer(codeContainer);
+			}
+			catch (Exception)
+			{
+				// Any other QR code, JSON or not, is not one of ours.
+				Application.Current.Dispatcher.Invoke(() => _errorGettingQrCode("We could not recognize the QR scanned."));
+				return;
+			}
 
 			if (!container.IsComplete())
 			{
@@ -124,7 +134,7 @@ namespace ElneRa.Core.Services
 					}
 				}
 
-				if (path.Equals(lastOne))
+				if (thisCounter == container.Path.Count() - 1)
 				{
 					// This is the last, add properties, complete, we wont add any more groups below this one.
 					lastGroup.MinCharacteristicPretensionForce =

@@ -436,9 +436,11 @@ namespace ElneRa.Core.Services
 			get
 			{
 				// This key is seeded only when the file is created fresh; a loaded file without it
-				// makes this indexer throw KeyNotFoundException instead of falling back to a
-				// default.
-				var settingValue = SettingsGroups.Single(s => s.Id == SettingGroupNames.RFIDScanner).Data[nameof(ScanTimeoutInSeconds)];
+				// gets the same default of 10 seconds.
+				var settings = SettingsGroups.Single(s => s.Id == SettingGroupNames.RFIDScanner);
+				if (!settings.Data.ContainsKey(nameof(ScanTimeoutInSeconds)))
+					settings.Data.Add(nameof(ScanTimeoutInSeconds), 10);
+				var settingValue = settings.Data[nameof(ScanTimeoutInSeconds)];
 
 				// Unlike the other getters, this conversion uses the current culture.
 				return Convert.ToInt32(settingValue);

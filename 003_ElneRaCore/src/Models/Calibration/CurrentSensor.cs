@@ -47,6 +47,7 @@ namespace ElneRa.Core.Models.Calibration
                 Size = Size,
                 Frequency = Frequency,
                 HasTag = HasTag,
+                Tag = Tag,
                 SerialNumber = SerialNumber,
                 NumberOfMeasurements = NumberOfMeasurements,
                 CalibrationRodSerialNumber = CalibrationRodSerialNumber,

@@ -209,7 +209,7 @@ namespace ElneRa.Core.Models.SM2
             this.isFlawdetect = (this.flagsSetup >> 15) & 1;
             this.measureMode = (this.flagsSetup >> 11) & 7;
             this.displayMode = (this.flagsSetup >> 8) & 7;
-            this.alarmOn = (this.flagsSetup >> 6) & 12;
+            this.alarmOn = (this.flagsSetup >> 6) & 3;
             this.scanON = (this.flagsSetup >> 5) & 1;
             this.entryType = this.flagsSetup & 3;
 

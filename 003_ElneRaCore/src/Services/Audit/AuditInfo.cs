@@ -1,3 +1,5 @@
+using System.Linq;
+
 namespace ElneRa.Core.Services.Audit
 {
 	/// <summary>
@@ -17,10 +19,10 @@ namespace ElneRa.Core.Services.Audit
 
 			
 			// Null or empty data leaves every field as "?"; otherwise fields are read by position
-			// in a fixed order.
+			// in a fixed order, and a %2C or %25 in a field is read back as a comma or percent sign.
 			if (!string.IsNullOrEmpty(data)) {
 
-				var parsedInfo = data.Split(',');
+				var parsedInfo = data.Split(',').Select(f => f.Replace("%2C", ",").Replace("%25", "%")).ToArray();
 				// Split always yields at least one element, so index 0 needs no length check.
 				UserId = parsedInfo[0];
 				DeviceId = parsedInfo.Length > 1 ? parsedInfo[1] : "?";

@@ -94,8 +94,12 @@ namespace ElneRa.Core.Services.Audit
                         username = id.UserId;
                     }
 
+                    // A comma or percent sign in a name or id is written as %2C or %25, so it
+                    // cannot split its field; AuditInfo reads it back.
+                    string Escape(string text) => text?.Replace("%", "%25").Replace(",", "%2C");
+
                     // The device id appears in both the second and the fifth field.
-                    return $"{username},{_settingsService.DeviceId},{_settingsService.Unit},{zeroValueFromCurrentSensor},{devId},{version},{sensorName}";
+                    return $"{Escape(username)},{Escape(_settingsService.DeviceId)},{_settingsService.Unit},{zeroValueFromCurrentSensor},{Escape(devId)},{version},{Escape(sensorName)}";
                 }
                 catch (Exception e)
                 {
