@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using ElneRa.Core.Hardware.Max2;
 using ElneRa.Core.Models;
 using ElneRa.Core.Services;
@@ -50,6 +51,15 @@ namespace ElneRa.Tests
         }
 
         [Fact]
+        public void GaugeThatDoesNotAnswerOnTheSavedPortIsNotOpened()
+        {
+            kill(_device.Id, SigStop);
+
+            Assert.False(_serial.Open());
+            Assert.False(_serial.Open());
+        }
+
+        [Fact]
         public void SetCommandIsAnsweredOkAndKept()
         {
             Assert.True(_serial.Open());
@@ -68,6 +78,8 @@ namespace ElneRa.Tests
             // block.
             Assert.False(_serial.Command(Max2Commands.SETREF, 3000));
             Assert.True(_serial.Command(Max2Commands.GAIN_N, 52.5));
+            // Through the interface, as Max2Thread sends it, a command waits its default timeout.
+            Assert.True(((IMax2Serial)_serial).Command(Max2Commands.REDRAW));
         }
 
         [Fact]
@@ -134,6 +146,11 @@ namespace ElneRa.Tests
             Assert.False(serial.Command(Max2Commands.REDRAW));
             Assert.Null(serial.SerialNumber());
         }
+
+        private const int SigStop = 19;
+
+        [DllImport("libc")]
+        private static extern int kill(int pid, int signal);
 
         private void CorruptNextReply()
         {

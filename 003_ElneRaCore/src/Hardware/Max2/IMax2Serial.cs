@@ -13,9 +13,9 @@ namespace ElneRa.Core.Hardware.Max2
         // I-commands
         string SerialNumber();
         /// <summary>
-        /// The timeout defaults to 0 when not given.
+        /// The timeout defaults to 1000 ms when not given.
         /// </summary>
-        bool? Command(string command, long timeout = 0);
+        bool? Command(string command, long timeout = 1000);
         bool? Command(string command, string arg);
         bool? Command(string command, double value);
         /// <summary>

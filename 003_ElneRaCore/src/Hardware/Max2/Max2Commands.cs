@@ -89,7 +89,7 @@ namespace ElneRa.Core.Hardware.Max2
         public const string TEMP_N = "TEMP {0}\r\n";
         public const string TEMPCOEF_N = "TEMPCOEF {0}\r\n";
         public const string TEMPMODE_N = "TEMPMODE {0}\r\n";
-        public const string THRESH1_N = "THRESH1 {0}\r";
+        public const string THRESH1_N = "THRESH1 {0}\r\n";
         public const string THRESH2_N = "THRESH2 {0}\r\n";
         public const string UNITS_N = "UNITS {0}\r\n";
         public const string USEREVENT_N = "USEREVENT {0}\r\n";

@@ -49,8 +49,9 @@ namespace ElneRa.Core.Hardware.Max2
         {
             // No saved port (a fresh install) leaves Port null; Command and Request then fail.
             if (Port == null && string.IsNullOrEmpty(_settingsService.Max2ComPort)) { return false; }
-            // TryOpen assigns Port before it calls Open again, so Port is non-null from here on.
-            if (Port == null) { TryOpen(_settingsService.Max2ComPort); }
+            // TryOpen assigns Port before it calls Open again, and keeps it only if the MAX2
+            // answers, so Port is non-null from here on.
+            if (Port == null) { return TryOpen(_settingsService.Max2ComPort); }
             // An already open port still drops stale bytes, so the next reply is not mixed with
             // older data.
             if (Port.IsOpen)
@@ -273,7 +274,7 @@ namespace ElneRa.Core.Hardware.Max2
         public byte[] ReadReference()
         {
             var response = Request("GETREF\r\n");
-            if (response == null) { return null; }
+            if (response == null || response.Length < 4) { return null; }
 
             // A reference is accepted only if it starts with bytes 223 and 200. Bytes 2 and 3 must
             // then give the total length big-endian, so 0x01, 0x2C means a 300-byte reply. It must
@@ -462,6 +463,7 @@ namespace ElneRa.Core.Hardware.Max2
                 // request.
                 if (Open() && SerialNumber() != null) { return true; }
                 Close();
+                Port = null;
                 return false;
             }
             catch (Exception e)

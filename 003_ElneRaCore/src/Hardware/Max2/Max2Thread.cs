@@ -251,7 +251,7 @@ namespace ElneRa.Core.Hardware.Max2
                     // read in the same pass.
                     if (AutoSet) { PerformAutoSet(serial); }
                     if (UpdateGate) { serial.Command("GATE1 {0}\r\n", Gate); }
-                    if (UpdateThreshold) { serial.Command("THRESH1 {0}\r", Threshold); }
+                    if (UpdateThreshold) { serial.Command("THRESH1 {0}\r\n", Threshold); }
                     if (UpdatePolarity) { serial.Command("POLARITY {0}\r\n", PolarityValue); }
                     if (UpdateDelay) { serial.Command("DELAY {0}\r\n", Delay); }
                     if (UpdateRange) { serial.Command("RANGE {0}\r\n", Range); }
@@ -326,9 +326,9 @@ namespace ElneRa.Core.Hardware.Max2
         {
             // Read the parameters from the MAX-II unit
             if (serial.ReadDouble("GATE1 {0}\r\n", "?") is double gate) { Gate = gate; Debug.WriteLine("Gate " + Gate); }
-            if (serial.ReadDouble("THRESH1 {0}\r", "?") is double threshold) { Threshold = threshold; Debug.WriteLine("Threshold " + Threshold); }
+            if (serial.ReadDouble("THRESH1 {0}\r\n", "?") is double threshold) { Threshold = threshold; Debug.WriteLine("Threshold " + Threshold); }
             var polarity = serial.ReadString("POLARITY {0}\r\n", "?");
-            if (polarity.Length > 0) { Polarity = polarity; Debug.WriteLine("Polarity " + Polarity); }
+            if (polarity?.Length > 0) { Polarity = polarity; Debug.WriteLine("Polarity " + Polarity); }
             if (serial.ReadDouble("GAIN {0}\r\n", "?") is double gain) { Gain = gain; Debug.WriteLine("Gain " + Gain); }
             if (serial.ReadDouble("DELAY {0}\r\n", "?") is double delay) { Delay = delay; Debug.WriteLine("Delay " + Delay); }
             if (serial.ReadDouble("RANGE {0}\r\n", "?") is double range) { Range = range; Debug.WriteLine("Range " + Range); }
@@ -369,9 +369,11 @@ namespace ElneRa.Core.Hardware.Max2
             if (graph == null) { return false; }
             
             var length = ReadLength(serial);
+            Length = length;
             if (length.IsNaN()) { return false; }
 
             var temperature = ReadTemperature(serial);
+            Temperature = temperature;
             if (temperature.IsNaN()) { return false; }
 
             if(Reference != null) { return true; }
