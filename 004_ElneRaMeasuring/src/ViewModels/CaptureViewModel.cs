@@ -824,6 +824,8 @@ namespace ElneRa.Measuring.ViewModels
         private void StopCapture()
         {
             Console.Beep();
+            // Ended before the first frame arrived: the reading stands without a photo.
+            if (VideoFrame == null) { DoingCapture = false; _eventAggregator.GetEvent<CaptureDoneEvent>().Publish(_captureResult); return; }
             // Arial must be installed; otherwise this throws before anything is saved.
             if (!SystemFonts.TryGet("Arial", out FontFamily family)) throw new Exception("Couldn't find font Arial");
 

@@ -145,7 +145,7 @@ namespace ElneRa.Projects.ViewModels
                 }
             }
             var project = _projectsService.GetProjectFromId(SubGroups.First().ProjectReference);
-            if (project != null) project.Version++;
+            project.Version++;
             _projectsService.SaveAll();
             Exit(SourceProject);
         }
