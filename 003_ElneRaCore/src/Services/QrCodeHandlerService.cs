@@ -103,7 +103,7 @@ namespace ElneRa.Core.Services
 			ProjectGroup lastGroup = null;
 			var children = thisProject.MainGroups;
 			var thisCounter = 0;
-			string lastOne = container.Path.Last();
+			int lastOne = container.Path.Count() - 1;
 
 
 			foreach (var path in container.Path)
@@ -134,7 +134,7 @@ namespace ElneRa.Core.Services
 					}
 				}
 
-				if (thisCounter == container.Path.Count() - 1)
+				if (thisCounter == lastOne)
 				{
 					// This is the last, add properties, complete, we wont add any more groups below this one.
 					lastGroup.MinCharacteristicPretensionForce =
