@@ -88,10 +88,12 @@ namespace ElneRa.Core.Services
 		{
 			foreach (var bolt in locallyUsedInGroup)
 			{
+				var archived = false;
 				try
 				{
 					// Add it to the archive
 					_tableClientPremeasurementArchive.AddEntity(new PremeasureArchiveEntity(_auditInfoService.AuditString, bolt));
+					archived = true;
 
 					// Remove it from the premeasurement table
 					_tableClientPremeasurement.DeleteEntity(PartitionKey, bolt.Tag);
@@ -105,6 +107,8 @@ namespace ElneRa.Core.Services
 				catch (Exception e)
 				{
 					Logger.Log("Trying to add " + bolt.Tag + " to archive", e);
+					// Take it out of the archive again, so the next sync archives it anew
+					if (archived) _tableClientPremeasurementArchive.DeleteEntity(PartitionKey, bolt.Tag);
 				}
 			}
 		}

@@ -375,6 +375,7 @@ namespace ElneRa.Sync.ViewModels
         }
         private async void SyncDownWork()
         {
+            var removed = new List<Core.Models.Project>();
             try
             {
                 _downloads.Clear();
@@ -402,11 +403,12 @@ namespace ElneRa.Sync.ViewModels
                                 projectsService.Projects.Remove(project);
                             }
                         });
+                        removed.AddRange(projects);
                     }
                 }
 
-                // Saving after removal means a failed download leaves the project gone locally
-                // until the next sync down.
+                // Saved after removal; a failed download puts the removed projects back in the
+                // catch below.
                 if (toRemove.Any()) Application.Current.Dispatcher.Invoke(() => projectsService.SaveAll());
 
                 var tasks = new List<Task>();
@@ -454,6 +456,7 @@ namespace ElneRa.Sync.ViewModels
             catch (Exception e)
             {
                 Logger.Log(e);
+                if (removed.Any()) Application.Current.Dispatcher.Invoke(() => { projectsService.Projects.AddRange(removed); projectsService.SaveAll(); });
                 await Application.Current.Dispatcher.InvokeAsync(() => MessageBox.Show(e.Message ?? ""));
             }
             // Runs after both success and failure, so the screen always returns home when the work
