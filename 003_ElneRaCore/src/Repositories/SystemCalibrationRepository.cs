@@ -13,8 +13,6 @@ namespace ElneRa.Core.Repositories
     /// </summary>
     public class SystemCalibrationRepository : ZipConsumer, ISystemCalibrationRepository
     {
-        private const string fileName = @"Calibrations.zip";
-        private const string Key = @"<zip-password>";
         /// <summary>
         /// Every row uses this one partition, so only RowKey, the device id, tells rows apart.
         /// </summary>
