@@ -22,7 +22,7 @@ namespace ElneRa.Home.ViewModels
         private string _projectsLabel;
         private string _settingsLabel;
         private bool _canSync;
-        private Boolean _preMeassure;
+        private Boolean _preMeasure;
         public string MeasureLabel
         {
             get { return _measureLabel; }
@@ -57,11 +57,11 @@ namespace ElneRa.Home.ViewModels
         /// Copied from the settings once at construction. RaiseStartMeasure reads the setting
         /// again, so later setting changes affect navigation but not this property.
         /// </summary>
-        public bool Premeassure
+        public bool PreMeasure
         {
 
-            get { return _preMeassure; }
-            set { SetProperty(ref _preMeassure, value); }
+            get { return _preMeasure; }
+            set { SetProperty(ref _preMeasure, value); }
         }
 
         public HomeViewModel()
@@ -78,7 +78,7 @@ namespace ElneRa.Home.ViewModels
             ISettingsService settingsService = ServiceLocator.Current.GetInstance<ISettingsService>();
             IEventAggregator _eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
 
-            Premeassure = settingsService.PreMeasure;
+            PreMeasure = settingsService.PreMeasure;
 
             // Checked only here. The label stays "No internet" and CanSync stays false unless this
             // check passes when the view model is created.
