@@ -20,8 +20,8 @@ namespace ElneRa.Home.Providers
             if (string.IsNullOrWhiteSpace(filter)) return null;
 
 
-            return service.Projects.Where(state =>
-                state.ProjectName.StartsWith(filter,
+            return service.Projects.Where(project =>
+                project.ProjectName.StartsWith(filter,
                     StringComparison.CurrentCultureIgnoreCase))
                 .ToList();
         }

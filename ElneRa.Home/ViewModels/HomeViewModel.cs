@@ -76,7 +76,7 @@ namespace ElneRa.Home.ViewModels
             // The constructor takes no parameters, so its services are resolved through the
             // service locator.
             ISettingsService settingsService = ServiceLocator.Current.GetInstance<ISettingsService>();
-            IEventAggregator _eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
+            IEventAggregator eventAggregator = ServiceLocator.Current.GetInstance<IEventAggregator>();
 
             PreMeasure = settingsService.PreMeasure;
 
@@ -90,8 +90,8 @@ namespace ElneRa.Home.ViewModels
 
             // An offline login turns sync off. A logout turns it back on, whatever the
             // connectivity check returned.
-            _eventAggregator.GetEvent<OfflineLoginEvent>().Subscribe(SetOfflineLogin);
-            _eventAggregator.GetEvent<LogoutEvent>().Subscribe(LogoutEventHandler);
+            eventAggregator.GetEvent<OfflineLoginEvent>().Subscribe(SetOfflineLogin);
+            eventAggregator.GetEvent<LogoutEvent>().Subscribe(LogoutEventHandler);
 
         }
 

@@ -71,10 +71,10 @@ namespace ElneRa.Home.ViewModels
 
             var all = _projectsService.AllBolts;
 
-            var eachBolt = all.Where(b => b.Tag == code);
+            var boltsWithTag = all.Where(b => b.Tag == code);
             // If several bolts share this tag, the groups containing it are listed in a message
             // box. There is no navigation, and scanning is not restarted here.
-            if (eachBolt.Count() > 1)
+            if (boltsWithTag.Count() > 1)
             {
                 StringBuilder groups = new StringBuilder();
                 var projects = _projectsService.Projects;
