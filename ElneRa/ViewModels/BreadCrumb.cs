@@ -2,9 +2,9 @@ namespace ElneRa.ViewModels
 {
     public class BreadCrumb
     {
-        public BreadCrumb(string v)
+        public BreadCrumb(string value)
         {
-            Value = v;
+            Value = value;
         }
 
         public string Value { get; set; }

@@ -64,10 +64,10 @@ namespace ElneRa.ViewModels
                 temp.Add(new BreadCrumb(parentGroup.LevelName));
                 temp.AddRange(parentGroup.Ancestors.Select(projectGroup => new BreadCrumb(projectGroup.LevelName)));
 
-                var last = _projectsService.GetProjectFromId(obj.Bolt.ProjectReference);
-                if (last != null)
+                var project = _projectsService.GetProjectFromId(obj.Bolt.ProjectReference);
+                if (project != null)
                 {
-                    temp.Add(new BreadCrumb(last.ProjectName));
+                    temp.Add(new BreadCrumb(project.ProjectName));
                 }
             }
 
@@ -78,8 +78,8 @@ namespace ElneRa.ViewModels
                 temp.Add(new BreadCrumb(obj.ProjectGroup.LevelName));
                 temp.AddRange(obj.ProjectGroup.Ancestors.Select(projectGroup =>
                     new BreadCrumb(projectGroup.LevelName)));
-                var last = _projectsService.GetProjectFromId(obj.ProjectGroup.ProjectReference);
-                if (last != null) temp.Add(new BreadCrumb(last.ProjectName));
+                var project = _projectsService.GetProjectFromId(obj.ProjectGroup.ProjectReference);
+                if (project != null) temp.Add(new BreadCrumb(project.ProjectName));
             }
             else if (obj.Project != null)
             {
