@@ -225,10 +225,9 @@ namespace ElneRa.ViewModels
         {
             if (_settingsService.PreMeasure)
             {
-                var lightGray = new SolidColorBrush(Color.FromArgb(255, 138, 191, 166));
                 // Replacing the application-wide resource affects only lookups made afterwards,
                 // such as DynamicResource references; values already resolved keep the old brush.
-                Application.Current.Resources["LightGray"] = lightGray;
+                Application.Current.Resources["LightGray"] = new SolidColorBrush(Color.FromArgb(255, 138, 191, 166));
             }
         }
         #endregion
