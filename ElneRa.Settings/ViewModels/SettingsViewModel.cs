@@ -260,8 +260,8 @@ namespace ElneRa.Settings.ViewModels
             }
         }
 
-        private ObservableCollection<MaxIICommandbinding> _pulses;
-        public ObservableCollection<MaxIICommandbinding> Pulses {
+        private ObservableCollection<MaxIISettingOption> _pulses;
+        public ObservableCollection<MaxIISettingOption> Pulses {
             get
             {
                 return _pulses;
@@ -270,9 +270,9 @@ namespace ElneRa.Settings.ViewModels
                 SetProperty(ref _pulses, value); 
             }
         }
-        private MaxIICommandbinding _selectedPulse;
+        private MaxIISettingOption _selectedPulse;
 
-        public MaxIICommandbinding SelectedPulse
+        public MaxIISettingOption SelectedPulse
         {
             // Returns null when the stored id matches no entry; setMaxIIDropdownValues relies on
             // that to choose a default. Pulses must be assigned before this runs, because Where
@@ -289,8 +289,8 @@ namespace ElneRa.Settings.ViewModels
             }
         }
 
-		private ObservableCollection<MaxIICommandbinding> _pVolt;
-		public ObservableCollection<MaxIICommandbinding> PVolt
+		private ObservableCollection<MaxIISettingOption> _pVolt;
+		public ObservableCollection<MaxIISettingOption> PVolt
         {
 			get {
 				return _pVolt;
@@ -303,9 +303,9 @@ namespace ElneRa.Settings.ViewModels
 
         
 
-        private MaxIICommandbinding _selectedVoltage;
+        private MaxIISettingOption _selectedVoltage;
 
-        public MaxIICommandbinding SelectedVoltage
+        public MaxIISettingOption SelectedVoltage
         {
 			get { return PVolt.Where(x => x.Id == _settingsService.PulseVoltage).FirstOrDefault(); }
 			set
@@ -318,8 +318,8 @@ namespace ElneRa.Settings.ViewModels
             }
         }
 
-        private ObservableCollection<MaxIICommandbinding> _damping;
-        public ObservableCollection<MaxIICommandbinding> Damping
+        private ObservableCollection<MaxIISettingOption> _damping;
+        public ObservableCollection<MaxIISettingOption> Damping
 		{
 			get {
 				return _damping;
@@ -328,9 +328,9 @@ namespace ElneRa.Settings.ViewModels
 				SetProperty(ref _damping, value);
 			}
 		}
-        private MaxIICommandbinding _selectedDamping;
+        private MaxIISettingOption _selectedDamping;
 
-        public MaxIICommandbinding SelectedDamping
+        public MaxIISettingOption SelectedDamping
         {
             get { return Damping.Where(x => x.Id == _settingsService.Damping).FirstOrDefault(); }
             set
@@ -361,8 +361,8 @@ namespace ElneRa.Settings.ViewModels
             }
         }
 
-        private ObservableCollection<MaxIICommandbinding> _digitizer;
-        public ObservableCollection<MaxIICommandbinding> Digitizer
+        private ObservableCollection<MaxIISettingOption> _digitizer;
+        public ObservableCollection<MaxIISettingOption> Digitizer
 		{
 			get {
 				return _digitizer;
@@ -371,9 +371,9 @@ namespace ElneRa.Settings.ViewModels
 				SetProperty(ref _digitizer, value);
 			}
 		}
-        private MaxIICommandbinding _selectedDigitizer;
+        private MaxIISettingOption _selectedDigitizer;
 
-        public MaxIICommandbinding SelectedDigitizer
+        public MaxIISettingOption SelectedDigitizer
         {
             get { return Digitizer.Where(x => x.Id == _settingsService.Digitizer).FirstOrDefault(); }
             set
@@ -386,8 +386,8 @@ namespace ElneRa.Settings.ViewModels
             }
         }
 
-        private ObservableCollection<MaxIICommandbinding> _tempMode;
-        public ObservableCollection<MaxIICommandbinding> TempMode
+        private ObservableCollection<MaxIISettingOption> _tempMode;
+        public ObservableCollection<MaxIISettingOption> TempMode
 		{
 			get {
 				return _tempMode;
@@ -396,9 +396,9 @@ namespace ElneRa.Settings.ViewModels
 				SetProperty(ref _tempMode, value);
 			}
 		}
-        private MaxIICommandbinding _selectedTempMode;
+        private MaxIISettingOption _selectedTempMode;
 
-        public MaxIICommandbinding SelectedTempMode
+        public MaxIISettingOption SelectedTempMode
         {
             get { return TempMode.Where(x => x.Id == _settingsService.TempMode).FirstOrDefault(); }
             set
@@ -419,60 +419,60 @@ namespace ElneRa.Settings.ViewModels
         /// </summary>
         private void setMaxIIDropdownValues()
         {
-			Pulses = new ObservableCollection<MaxIICommandbinding> { 
-				new MaxIICommandbinding { Id = "0", Name = "SPIKE" }, 
-				new MaxIICommandbinding { Id = "1", Name = "THIN" }, 
-				new MaxIICommandbinding { Id = "2", Name = "WIDE" }, 
-				new MaxIICommandbinding { Id = "3", Name = "HV SPK" }, 
-				new MaxIICommandbinding { Id = "4", Name = "HV THIN" }, 
-				new MaxIICommandbinding { Id = "5", Name = "HV WIDE" }, 
-				new MaxIICommandbinding { Id = "6", Name = "TB10MHZ" }, 
-				new MaxIICommandbinding { Id = "7", Name = "TB 5MHZ" }, 
-				new MaxIICommandbinding { Id = "8", Name = "TB 2MHZ" }, 
-				new MaxIICommandbinding { Id = "9", Name = "TB 1MHZ" }, 
-				new MaxIICommandbinding { Id = "10", Name = "TB.5MHZ" } 
+			Pulses = new ObservableCollection<MaxIISettingOption> { 
+				new MaxIISettingOption { Id = "0", Name = "SPIKE" }, 
+				new MaxIISettingOption { Id = "1", Name = "THIN" }, 
+				new MaxIISettingOption { Id = "2", Name = "WIDE" }, 
+				new MaxIISettingOption { Id = "3", Name = "HV SPK" }, 
+				new MaxIISettingOption { Id = "4", Name = "HV THIN" }, 
+				new MaxIISettingOption { Id = "5", Name = "HV WIDE" }, 
+				new MaxIISettingOption { Id = "6", Name = "TB10MHZ" }, 
+				new MaxIISettingOption { Id = "7", Name = "TB 5MHZ" }, 
+				new MaxIISettingOption { Id = "8", Name = "TB 2MHZ" }, 
+				new MaxIISettingOption { Id = "9", Name = "TB 1MHZ" }, 
+				new MaxIISettingOption { Id = "10", Name = "TB.5MHZ" } 
 			};
 			if (SelectedPulse == null)
 			{
 				// Index 1 is Id "1".
 				SelectedPulse = Pulses.ElementAt(1);
 			}
-			PVolt = new ObservableCollection<MaxIICommandbinding> { 
-				new MaxIICommandbinding { Id = "0", Name = "100" }, 
-				new MaxIICommandbinding { Id = "1", Name = "150" }, 
-				new MaxIICommandbinding { Id = "2", Name = "200" } 
+			PVolt = new ObservableCollection<MaxIISettingOption> { 
+				new MaxIISettingOption { Id = "0", Name = "100" }, 
+				new MaxIISettingOption { Id = "1", Name = "150" }, 
+				new MaxIISettingOption { Id = "2", Name = "200" } 
 			};
 			if (SelectedVoltage == null)
 			{
 				SelectedVoltage = PVolt.First();
 			}
-			Damping = new ObservableCollection<MaxIICommandbinding> { 
-				new MaxIICommandbinding { Id = "0", Name = "50" }, 
-				new MaxIICommandbinding { Id = "1", Name = "75" }, 
-				new MaxIICommandbinding { Id = "2", Name = "100" }, 
-				new MaxIICommandbinding { Id = "3", Name = "300" }, 
-				new MaxIICommandbinding { Id = "4", Name = "600" }, 
-				new MaxIICommandbinding { Id = "5", Name = "1500" } 
+			Damping = new ObservableCollection<MaxIISettingOption> { 
+				new MaxIISettingOption { Id = "0", Name = "50" }, 
+				new MaxIISettingOption { Id = "1", Name = "75" }, 
+				new MaxIISettingOption { Id = "2", Name = "100" }, 
+				new MaxIISettingOption { Id = "3", Name = "300" }, 
+				new MaxIISettingOption { Id = "4", Name = "600" }, 
+				new MaxIISettingOption { Id = "5", Name = "1500" } 
 			};
 			if (SelectedDamping == null)
 			{
 				SelectedDamping = Damping.First();
 			}
-			Digitizer = new ObservableCollection<MaxIICommandbinding> { 
-				new MaxIICommandbinding { Id = "0", Name = "1X" }, 
-				new MaxIICommandbinding { Id = "1", Name = "2X" }, 
-				new MaxIICommandbinding { Id = "2", Name = "3X" }, 
-				new MaxIICommandbinding { Id = "3", Name = "4X" } 
+			Digitizer = new ObservableCollection<MaxIISettingOption> { 
+				new MaxIISettingOption { Id = "0", Name = "1X" }, 
+				new MaxIISettingOption { Id = "1", Name = "2X" }, 
+				new MaxIISettingOption { Id = "2", Name = "3X" }, 
+				new MaxIISettingOption { Id = "3", Name = "4X" } 
 			};
 			if (SelectedDigitizer == null)
 			{
 				// Index 3 is Id "3", the last entry.
 				SelectedDigitizer = Digitizer.ElementAt(3);
 			}
-			TempMode = new ObservableCollection<MaxIICommandbinding> { 
-				new MaxIICommandbinding { Id = "0", Name = "MANUAL" }, 
-				new MaxIICommandbinding { Id = "1", Name = "SEMI AUTO" }, 
-				new MaxIICommandbinding { Id = "2", Name = "AUTOMATIC" } 
+			TempMode = new ObservableCollection<MaxIISettingOption> { 
+				new MaxIISettingOption { Id = "0", Name = "MANUAL" }, 
+				new MaxIISettingOption { Id = "1", Name = "SEMI AUTO" }, 
+				new MaxIISettingOption { Id = "2", Name = "AUTOMATIC" } 
 			};
 			if (SelectedTempMode == null)
 			{

@@ -1,6 +1,6 @@
 namespace ElneRa.Settings
 {
-    public class MaxIICommandbinding
+    public class MaxIISettingOption
     {
         #region Fields
 
@@ -43,7 +43,7 @@ namespace ElneRa.Settings
 
         #endregion Properties
 
-        public MaxIICommandbinding()
+        public MaxIISettingOption()
         {
         }
     }
