@@ -5,7 +5,7 @@ namespace ElneRa.Settings
         #region Fields
 
         private string _id;
-        private string _pulseName;
+        private string _name;
 
         #endregion Fields
 
@@ -25,19 +25,19 @@ namespace ElneRa.Settings
         }
 
         /// <summary>
-        /// Name is backed by _pulseName. Neither property validates, so null or empty strings are
+        /// Name is backed by _name. Neither property validates, so null or empty strings are
         /// stored as given.
         /// </summary>
         public string Name
         {
             get
             {
-                return _pulseName;
+                return _name;
             }
 
             set
             {
-                _pulseName = value;
+                _name = value;
             }
         }
 
