@@ -30,7 +30,7 @@ namespace ElneRa.Sync.ViewModels
         private readonly ISyncHelper syncHelper;
         private readonly ISettingsService settingsService;
         private readonly IEventAggregator eventAggregator;
-        public IPremeasureRepository _premeasureRepository { get; }
+        private readonly IPremeasureRepository _premeasureRepository;
         private int _step;
         public int Step
         {
