@@ -420,10 +420,10 @@ namespace ElneRa.Sync.ViewModels
                     {
                         var stopWatch = new Stopwatch();
                         stopWatch.Start();
-                        var project = apiService.GetProjectsById(new[] { guid }).GetAwaiter().GetResult();
+                        var projects = apiService.GetProjectsById(new[] { guid }).GetAwaiter().GetResult();
                         stopWatch.Stop();
                         // Using the Local Mapping to be in control with model versions from cloud
-                        IEnumerable<Core.Models.Project> mappedProjects = autoMapper.Map<IEnumerable<Core.Cloud.Project>, IEnumerable<Core.Models.Project>>(project);
+                        IEnumerable<Core.Models.Project> mappedProjects = autoMapper.Map<IEnumerable<Core.Cloud.Project>, IEnumerable<Core.Models.Project>>(projects);
                         Debug.WriteLine(stopWatch.ElapsedMilliseconds);
                         foreach (var structuredProject in mappedProjects)
                         {
