@@ -468,7 +468,7 @@ namespace ElneRa.Calibration.ViewModels
             // Drops dead subscriptions. _aborting stops the capture that HandleCalZeroEvent would
             // otherwise fire after its wait.
             _eventAggregator.GetEvent<AdjustCalzeroEvent>().Prune();
-            _eventAggregator.GetEvent<MesuringResultEvent>().Prune();
+            _eventAggregator.GetEvent<MeasuringResultEvent>().Prune();
 
             _aborting = true;
 
@@ -637,7 +637,7 @@ namespace ElneRa.Calibration.ViewModels
                     }
                     // If Overlay is null, .Value throws, and the catch below shows it as the
                     // message.
-                    _eventAggregator.GetEvent<MesuringResultEvent>().Publish(new MeasuringResult(
+                    _eventAggregator.GetEvent<MeasuringResultEvent>().Publish(new MeasuringResult(
                                        Length,
                                        thread.Graph,
                                        thread.Reference,

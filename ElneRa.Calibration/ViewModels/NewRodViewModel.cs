@@ -102,7 +102,7 @@ namespace ElneRa.Calibration.ViewModels
         {
             // Publishes the tag and serial number to whoever subscribes, then leaves without
             // adding the rod to the service.
-            _eventAggregator.GetEvent<TagSerialnumberRecivedEvent>().Publish(new TagSerial { SerialNumber = Rod.SerialNumber, Tag = Rod.Tag});
+            _eventAggregator.GetEvent<TagSerialNumberReceivedEvent>().Publish(new TagSerial { SerialNumber = Rod.SerialNumber, Tag = Rod.Tag});
             Exit();
         }
 

@@ -73,7 +73,7 @@ namespace ElneRa.Calibration.ViewModels
 			Rods = _calibrationService.Rods;
 
 			_eventAggregator.GetEvent<UpdateSettingsEvent>().Subscribe(UpdateSettingsEvent);
-			_eventAggregator.GetEvent<TagSerialnumberRecivedEvent>().Subscribe(MesureRodEvent);
+			_eventAggregator.GetEvent<TagSerialNumberReceivedEvent>().Subscribe(MesureRodEvent);
 		}
 
 		private void UserAuthenticated(Identity identity)
@@ -310,7 +310,7 @@ namespace ElneRa.Calibration.ViewModels
 			container.Title = "Rod : " + rod.DisplayName;
 			container.ApxLength = rod.ApxLength;
 
-			_eventAggregator.GetEvent<MesuringResultEvent>().Subscribe(RaiseMeasurementResult);
+			_eventAggregator.GetEvent<MeasuringResultEvent>().Subscribe(RaiseMeasurementResult);
 			ApplicationCommands.MainViewPopUpCommand.Execute(new Tuple<string, INavigationPayload>("CalibrationCaptureView", container));
 		}
 
@@ -318,7 +318,7 @@ namespace ElneRa.Calibration.ViewModels
 		{
 			// Handle one result per measurement request. A new subscription is made each time a
 			// tag and serial pair arrives.
-			_eventAggregator.GetEvent<MesuringResultEvent>().Unsubscribe(RaiseMeasurementResult);
+			_eventAggregator.GetEvent<MeasuringResultEvent>().Unsubscribe(RaiseMeasurementResult);
 			rod.Mesurment = measuringResult;
             
             rod.ApxLength = measuringResult.Length;

@@ -13,8 +13,8 @@ namespace ElneRa.Core.Events
     {
         NoneSelected,
         Selected,
-        StartMesuring,
-        DoneMesuring,
+        StartMeasuring,
+        DoneMeasuring,
         StartCalibration = 20,
         DoneCalibration,
         ValidateBoltSize = 4,

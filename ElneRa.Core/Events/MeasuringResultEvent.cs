@@ -5,8 +5,8 @@ namespace ElneRa.Core.Events
     using Prism.Events;
 
     /// <summary>
-    /// Snapshot of one measurement, passed to subscribers through MesuringResultEvent and
-    /// CalibrationMeasurementResult.
+    /// Snapshot of one measurement, passed to subscribers through MeasuringResultEvent and
+    /// CalibrationMeasurementResultEvent.
     /// </summary>
     public class MeasuringResult
     {
@@ -75,9 +75,9 @@ namespace ElneRa.Core.Events
     }
 
     /// <summary>
-    /// Subclassed by CalibrationMeasurementResult, which Prism treats as a distinct event.
+    /// Subclassed by CalibrationMeasurementResultEvent, which Prism treats as a distinct event.
     /// </summary>
-    public class MesuringResultEvent : PubSubEvent<MeasuringResult>
+    public class MeasuringResultEvent : PubSubEvent<MeasuringResult>
     {
     }
 }

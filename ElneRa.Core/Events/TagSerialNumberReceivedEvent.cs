@@ -2,7 +2,7 @@ namespace ElneRa.Core.Events
 {
     using Prism.Events;
 
-    public class TagSerialnumberRecivedEvent : PubSubEvent<TagSerial>
+    public class TagSerialNumberReceivedEvent : PubSubEvent<TagSerial>
     {
     }
 

@@ -2,9 +2,9 @@ namespace ElneRa.Core.Events
 {
     /// <summary>
     /// A separate event type with the same payload, so these results never reach
-    /// MesuringResultEvent subscribers.
+    /// MeasuringResultEvent subscribers.
     /// </summary>
-    public class CalibrationMeasurementResult : MesuringResultEvent
+    public class CalibrationMeasurementResultEvent : MeasuringResultEvent
     {
     }
 }
