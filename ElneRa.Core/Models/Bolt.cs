@@ -251,7 +251,7 @@ namespace ElneRa.Core.Models
         {
             get
             {
-                return OrderThoseGroups(this._elongations);
+                return SortByDate(this._elongations);
             }
             set { this._elongations = value; }
         }
@@ -398,18 +398,18 @@ namespace ElneRa.Core.Models
         /// Reorders the given collection itself by Date rather than building a copy; equal dates
         /// keep their existing order because OrderBy is stable.
         /// </summary>
-        public static ObservableCollection<Elongation> OrderThoseGroups(ObservableCollection<Elongation> orderThoseGroups)
+        public static ObservableCollection<Elongation> SortByDate(ObservableCollection<Elongation> elongations)
         {
-            var modifiedList = new ObservableCollection<Elongation>(orderThoseGroups.OrderBy(p => p.Date));
+            var modifiedList = new ObservableCollection<Elongation>(elongations.OrderBy(p => p.Date));
 
-            orderThoseGroups.Clear();
+            elongations.Clear();
 
-            foreach (var group in modifiedList)
+            foreach (var elongation in modifiedList)
             {
-                orderThoseGroups.Add(group);
+                elongations.Add(elongation);
             }
 
-            return orderThoseGroups;
+            return elongations;
         }
     }
 

@@ -7,6 +7,6 @@ namespace ElneRa.Core.Models
         /// <summary>
         /// Lookups use the string value; the constant's name matters only in code.
         /// </summary>
-        public const string ApiEndpint = "apiEndpoint";
+        public const string ApiEndpoint = "apiEndpoint";
     }
 }

@@ -233,8 +233,8 @@ namespace ElneRa.Core.Services
             }
             else
             {
-                // Groups: M12–M14 take OneEights, M16–M20 ThreeEights, M22–M48 OneHalf, M52–M100
-                // TreeFourth; this must match CorrectSensorSize.
+                // Groups: M12–M14 take OneEighth, M16–M20 ThreeEighths, M22–M48 OneHalf, M52–M100
+                // ThreeFourths; this must match CorrectSensorSize.
                 switch (MesuringBoltSelected)
                 {
                     case BoltSizes.NotSelected:
@@ -242,12 +242,12 @@ namespace ElneRa.Core.Services
                         break;
                     case BoltSizes.M12:
                     case BoltSizes.M14:
-                        ValidBoltSelected = ActiveSensor.Size == SensorSize.OneEights;
+                        ValidBoltSelected = ActiveSensor.Size == SensorSize.OneEighth;
                         break;
                     case BoltSizes.M16:
                     case BoltSizes.M20:
                     case BoltSizes.M18:
-                        ValidBoltSelected = ActiveSensor.Size == SensorSize.ThreeEights;
+                        ValidBoltSelected = ActiveSensor.Size == SensorSize.ThreeEighths;
                         break;
                     case BoltSizes.M24:
                     case BoltSizes.M30:
@@ -269,7 +269,7 @@ namespace ElneRa.Core.Services
                     case BoltSizes.M80:
                     case BoltSizes.M90:
                     case BoltSizes.M100:
-                        ValidBoltSelected = ActiveSensor.Size == SensorSize.TreeFourth;
+                        ValidBoltSelected = ActiveSensor.Size == SensorSize.ThreeFourths;
                         break;
                 }
             }
@@ -286,11 +286,11 @@ namespace ElneRa.Core.Services
             {
                 case BoltSizes.M12:
                 case BoltSizes.M14:
-                    return SensorSize.OneEights;
+                    return SensorSize.OneEighth;
                 case BoltSizes.M16:
                 case BoltSizes.M20:
                 case BoltSizes.M18:
-                    return SensorSize.ThreeEights;
+                    return SensorSize.ThreeEighths;
                 case BoltSizes.M24:
                 case BoltSizes.M30:
                 case BoltSizes.M36:
@@ -310,7 +310,7 @@ namespace ElneRa.Core.Services
                 case BoltSizes.M80:
                 case BoltSizes.M90:
                 case BoltSizes.M100:
-                    return SensorSize.TreeFourth;
+                    return SensorSize.ThreeFourths;
             }
 
             return SensorSize.NotSelected;

@@ -10,18 +10,18 @@ namespace ElneRa.Core.Models.Calibration {
         NotSelected = 0,
         
         [Description("⅛”")]
-        OneEights = 1,
+        OneEighth = 1,
         
         [Description("¼”")]
         OneQuarter = 2,
         
         [Description("⅜”")]
-        ThreeEights = 3,
+        ThreeEighths = 3,
         
         [Description("½”")]
         OneHalf = 4,
         
         [Description("¾”")]
-        TreeFourth = 5,
+        ThreeFourths = 5,
     }
 }

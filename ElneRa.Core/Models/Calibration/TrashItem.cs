@@ -39,9 +39,9 @@ namespace ElneRa.Core.Models.Calibration
 
         public Rod TrashedRod { get; set; }
 
-        public TrashRod(Rod targetSensor)
+        public TrashRod(Rod targetRod)
         {
-            TrashedRod = targetSensor;
+            TrashedRod = targetRod;
         }
     }
 }
