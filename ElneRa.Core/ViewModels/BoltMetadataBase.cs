@@ -2,7 +2,7 @@ using ElneRa.Core;
 using ElneRa.Core.Models;
 using ElneRa.Core.Services;
 
-namespace ElneRa.ViewModels
+namespace ElneRa.Core.ViewModels
 {
     /// <summary>
     /// Base of the screens that edit a bolt's data through the BoltMetaData control.

@@ -5,7 +5,7 @@ using Prism.Regions;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Services.Dialogs;
-using ElneRa.ViewModels;
+using ElneRa.Core.ViewModels;
 using ElneRa.Core.Extensions;
 using ElneRa.Core.Services;
 using ElneRa.Measuring.Navigation;

@@ -4,7 +4,7 @@ namespace ElneRa.Projects.ViewModels
     using ElneRa.Core.Extensions;
     using ElneRa.Core.Models;
     using ElneRa.Core.Services;
-    using ElneRa.ViewModels;
+    using ElneRa.Core.ViewModels;
     using Prism.Commands;
     using Prism.Regions;
     using System;
