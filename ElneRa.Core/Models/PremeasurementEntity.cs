@@ -26,8 +26,7 @@ namespace ElneRa.Core.Models
             RowKey = bolt.Tag;
             
             // The whole bolt is stored as a single indented JSON string in BoltData.
-            var boltjson = JsonConvert.SerializeObject(bolt, Formatting.Indented);
-            BoltData = boltjson;
+            BoltData = JsonConvert.SerializeObject(bolt, Formatting.Indented);
         }
 
         public void ReadEntity(IDictionary<string, EntityProperty> properties, OperationContext operationContext)

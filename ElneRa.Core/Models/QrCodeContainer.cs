@@ -19,7 +19,6 @@ namespace ElneRa.Core.Models
             Schema_Version = flat.MetaData[0];
             Turbine_ID = flat.MetaData[1];
             Rotor_Size = flat.MetaData[2];
-            Rotor_Size = flat.MetaData[2];
             Power_Rating = flat.MetaData[3];
             Mark = flat.MetaData[4];
             Bolt_Group_Path= flat.MetaData[5];

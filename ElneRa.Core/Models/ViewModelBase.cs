@@ -34,7 +34,7 @@ namespace ElneRa.Core.Models
         /// </summary>
         protected void GoHome()
         {
-            this.ApplicationCommands.NavigateCommand.Execute("HomeView");
+            this.ApplicationCommands.NavigateCommand.Execute(NavigationNames.HomeView);
         }
     }
 }

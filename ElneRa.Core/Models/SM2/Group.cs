@@ -18,7 +18,7 @@ namespace ElneRa.Core.Models.SM2
         private const int NameLength = 32;
 
         // Time of flight the gauge stores for an obstructed reading.
-        private const double ObstructionTof = -10000;
+        internal const double ObstructionTof = -10000;
 
         // Julian day number 2400001 is 17 November 1858.
         private const long EpochJulianDay = 2400001;
@@ -159,7 +159,7 @@ namespace ElneRa.Core.Models.SM2
         // a value outside the gauge's 0..110 dB is taken as those float bits.
         private static double GainOf(Reading reading)
         {
-            return reading.gain >= 0 && reading.gain <= 110
+            return reading.gain >= Ranges.GainMin && reading.gain <= Ranges.GainMax
                 ? reading.gain
                 : BitConverter.Int32BitsToSingle(reading.gain);
         }

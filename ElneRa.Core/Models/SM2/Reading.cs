@@ -27,7 +27,7 @@ namespace ElneRa.Core.Models.SM2
         public int materialType;
         public int useGraphcore;
         public bool graphCoreFit;
-        public bool drawGeraphCurve;
+        public bool drawGraphCurve;
         public bool graphPosPolarity;
         public int graphMeasDisp;
         public int graphCoreTrigger;
@@ -222,7 +222,7 @@ namespace ElneRa.Core.Models.SM2
             this.graphCoreCurve = (this.gCore >> 8) & 15;
             this.useGraphcore = (this.gCore >> 6) & 3;
             this.graphCoreFit = ((this.gCore >> 5) & 1) == 1;
-            this.drawGeraphCurve = ((this.gCore >> 4) & 1) == 1;
+            this.drawGraphCurve = ((this.gCore >> 4) & 1) == 1;
             this.graphMeasDisp = (this.gCore >> 2) & 3;
             this.graphPosPolarity = ((this.gCore >> 1) & 1) == 1;
 
@@ -275,7 +275,7 @@ namespace ElneRa.Core.Models.SM2
             this.trigDisplay = ((int)(this.flawFlags & flaw_mask[3])) >> 2;
             this.detectMode = (int)(this.flawFlags & flaw_mask[4]);
 
-            this.gateFlag = (int)bin.Uchar;
+            this.gateFlag = bin.Uchar;
 
             int[] gate_mask = {
                 0x80,//!HIT/MISS - Dac Positive Polarity *******
@@ -294,7 +294,7 @@ namespace ElneRa.Core.Models.SM2
             this.gateTwoMode = (this.gateFlag & gate_mask[4]) >> 2;
             this.gateTwoAlrm = (this.gateFlag & gate_mask[5]);
             // reserved for other things on some readings
-            this.extraBytes3 = (int)bin.Uchar;
+            this.extraBytes3 = bin.Uchar;
 
             //! Trigger Levels
             this.trigThickness = bin.FloatLE;
@@ -389,7 +389,7 @@ namespace ElneRa.Core.Models.SM2
             this.widthTimeG1 = bin.FloatLE;
             this.holdOffG1 = //double...
                 bin.IntLE;// FLOAT - We make this because there are readings with a float value.
-            this.thresholdG1 = (int)bin.Uchar;
+            this.thresholdG1 = bin.Uchar;
 
 
             this.agcTarget = bin.Uchar;
@@ -403,7 +403,7 @@ namespace ElneRa.Core.Models.SM2
             this.widthTimeG2 = bin.FloatLE;
             this.holdOffG2 = //double...
                 bin.IntLE;// FLOAT - We make this because there are readings with a float value.
-            this.thresholdG2 = (int)bin.Uchar;
+            this.thresholdG2 = bin.Uchar;
 
             this.extraBytes15 = bin.Uchar;
 
@@ -411,7 +411,7 @@ namespace ElneRa.Core.Models.SM2
             this.widthTimeG3 = bin.FloatLE;
             this.holdOffG3 = //double...
                 bin.IntLE;// FLOAT - We make this because there are readings with a float value.
-            this.thresholdG3 = (int)bin.Uchar;
+            this.thresholdG3 = bin.Uchar;
 
             this.extraBytes16 = bin.Uchar;//It procedes from startTimeG3 (1st extra byte)
 
@@ -428,9 +428,9 @@ namespace ElneRa.Core.Models.SM2
             this.gotAnEchoG2 = (this.waveDataFlags & echo_flag[1]) >> 6 == 1;
             this.gotAnEchoG3 = (this.waveDataFlags & echo_flag[2]) >> 5 == 1;
 
-            this.waveMin = (int)bin.Uchar;
-            this.waveMax = (int)bin.Uchar;
-            this.extraBytes17 = (int)bin.Uchar;
+            this.waveMin = bin.Uchar;
+            this.waveMax = bin.Uchar;
+            this.extraBytes17 = bin.Uchar;
 
             this.stabilityCnt = //ulong - int
                 (int)bin.LongLE; //! Stability count unchanged
@@ -500,7 +500,7 @@ namespace ElneRa.Core.Models.SM2
             {
                 returnString = "";
             }
-            else if (TOF == -10000)
+            else if (TOF == Group.ObstructionTof)
             {
                 returnString = "OBST"; // OBSTRUCTION
             }
