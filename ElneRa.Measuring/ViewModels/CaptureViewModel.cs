@@ -473,7 +473,7 @@ namespace ElneRa.Measuring.ViewModels
         public DelegateCommand ThresholdDownCommand => new DelegateCommand(RaiseThresholdDownCommand);
         public DelegateCommand ThresholdUpCommand => new DelegateCommand(RaiseThresholdUpCommand);
         public DelegateCommand NegativePolarityCommand => new DelegateCommand(RaisePolarityDownCommand);
-        public DelegateCommand PositivePolaityCommand => new DelegateCommand(RaisePolarityUpCommand);
+        public DelegateCommand PositivePolarityCommand => new DelegateCommand(RaisePolarityUpCommand);
 
         public DelegateCommand ShowDelayInfoCommand => new DelegateCommand(RaiseShowDelayInfo);
         public DelegateCommand DelayDownCommand => new DelegateCommand(RaiseDelayDownCommand);
