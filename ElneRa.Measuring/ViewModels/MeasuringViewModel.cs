@@ -42,7 +42,7 @@ namespace ElneRa.Measuring.ViewModels
     private bool _SortingByMeasured;
     private bool _SortingByNoMeasurement;
     private bool _SortingByNoTag;
-    private readonly Timer _retagtStatusTimer = new Timer(5000);
+    private readonly Timer _retagStatusTimer = new Timer(5000);
     private bool _CanSave;
     private string _ProjectName;
     private string _boltGroup;
@@ -88,7 +88,7 @@ namespace ElneRa.Measuring.ViewModels
       _premeasureRepository = premeasureRepository;
       _eventAggregator.GetEvent<CaptureDoneEvent>().Subscribe(CaptureDoneEventHandler);
       _eventAggregator.GetEvent<CaptureCancelledEvent>().Subscribe(CaptureCancelledEventHandler);
-      _retagtStatusTimer.Elapsed += (object sender, ElapsedEventArgs args) => { RetagMessage = null; _retagtStatusTimer.Stop(); };
+      _retagStatusTimer.Elapsed += (object sender, ElapsedEventArgs args) => { RetagMessage = null; _retagStatusTimer.Stop(); };
     }
 
 
@@ -221,14 +221,14 @@ namespace ElneRa.Measuring.ViewModels
         _addingBolt = false;
         RaiseTagAllCommand();
       }
-      // _weAreRetagging holds the old tag, captured before the scan. The message shows old and new
+      // _tagBeforeRetag holds the old tag, captured before the scan. The message shows old and new
       // tags and clears after the timer's five seconds.
-      if (!string.IsNullOrEmpty(_weAreRetagging))
+      if (!string.IsNullOrEmpty(_tagBeforeRetag))
       {
-        RetagMessage = $"We retaged {SelectedBolt.BoltDisplayName} from {_weAreRetagging} to {SelectedBolt.Tag}";
-        _weAreRetagging = string.Empty;
+        RetagMessage = $"We retaged {SelectedBolt.BoltDisplayName} from {_tagBeforeRetag} to {SelectedBolt.Tag}";
+        _tagBeforeRetag = string.Empty;
         // The timer's one Elapsed handler, attached in the constructor, clears the message.
-        _retagtStatusTimer.Start();
+        _retagStatusTimer.Start();
       }
 
       SetBreadcrumb();
@@ -359,7 +359,7 @@ namespace ElneRa.Measuring.ViewModels
       ScanTagsContainer container = new ScanTagsContainer { RetagBolt = SelectedBolt, RetagProjectId = ProjectGroup?.ProjectReference ?? Project.Id };
       // The old tag is kept so that OnNavigatedTo can report the change on return. SelectedBolt
       // must not be null here.
-      _weAreRetagging = SelectedBolt.Tag;
+      _tagBeforeRetag = SelectedBolt.Tag;
       ApplicationCommands.PopUpCommand.Execute(new Tuple<string, INavigationPayload>("ScanTagView", container));
       Exit();
     }
@@ -437,7 +437,7 @@ namespace ElneRa.Measuring.ViewModels
       Exit();
     }
 
-    private string _weAreRetagging = null;
+    private string _tagBeforeRetag = null;
 
     private Bolt _lastBoltSentToCapture;
 
