@@ -35,7 +35,7 @@ namespace ElneRa.Measuring.ViewModels
         private string _Title;
         private string _subTitle;
         private bool _ScanForMeasure;
-        private bool _PremeasureAllreadyUsed;
+        private bool _PremeasureAlreadyUsed;
         private bool _BoltExists;
         private bool _noOverview;
         private int _wait;
@@ -64,7 +64,7 @@ namespace ElneRa.Measuring.ViewModels
 
         private string _lastTag;
         private ProjectGroup _returnToGroup;
-        private string _premeasureAllreadyUsedText;
+        private string _premeasureAlreadyUsedText;
 
         public ObservableCollection<Bolt> Bolts
         {
@@ -96,10 +96,10 @@ namespace ElneRa.Measuring.ViewModels
             set { SetProperty(ref _ScanForMeasure, value); }
         }
 
-        public bool PremeasureAllreadyUsed
+        public bool PremeasureAlreadyUsed
         {
-            get { return _PremeasureAllreadyUsed; }
-            set { SetProperty(ref _PremeasureAllreadyUsed, value); }
+            get { return _PremeasureAlreadyUsed; }
+            set { SetProperty(ref _PremeasureAlreadyUsed, value); }
         }
 
         public bool BoltExists
@@ -126,10 +126,10 @@ namespace ElneRa.Measuring.ViewModels
             set { SetProperty(ref _Message, value); }
         }
 
-        public string PremeasureAllreadyUsedText
+        public string PremeasureAlreadyUsedText
         {
-            get { return _premeasureAllreadyUsedText; }
-            set { SetProperty(ref _premeasureAllreadyUsedText, value); }
+            get { return _premeasureAlreadyUsedText; }
+            set { SetProperty(ref _premeasureAlreadyUsedText, value); }
         }
 
 
@@ -179,7 +179,7 @@ namespace ElneRa.Measuring.ViewModels
                             };
                             timer.Tick += (sender, args) =>
                             {
-                                PremeasureAllreadyUsed = false;
+                                PremeasureAlreadyUsed = false;
                                 timer.Stop();
                             };
                             timer.Start();
@@ -197,8 +197,8 @@ namespace ElneRa.Measuring.ViewModels
                                 Logger.Log("Could not debug for premeasurement used");
                             }
 
-                            PremeasureAllreadyUsedText = $"This Premeasure tag {premeasureBolt.Tag} is already used in {projectName}"; 
-                            PremeasureAllreadyUsed = true;
+                            PremeasureAlreadyUsedText = $"This Premeasure tag {premeasureBolt.Tag} is already used in {projectName}"; 
+                            PremeasureAlreadyUsed = true;
                             _scanTagService.StartScan();
                         }
                         else
