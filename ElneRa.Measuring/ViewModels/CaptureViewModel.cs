@@ -832,9 +832,9 @@ namespace ElneRa.Measuring.ViewModels
             var fontSize = 46;
             var font = family.CreateFont(fontSize, FontStyle.Regular);
 
-            var r = new TextOptions(font) { Dpi = 72, KerningMode = KerningMode.Standard };
+            var textOptions = new TextOptions(font) { Dpi = 72, KerningMode = KerningMode.Standard };
             var text = $"{BoltInView.BoltDisplayName} {DateTime.Now:f} {BoltInView.Tag}";
-            var rect = TextMeasurer.MeasureSize(text, r);
+            var rect = TextMeasurer.MeasureSize(text, textOptions);
 
             // The WPF frame is encoded to JPEG bytes so ImageSharp can load and label it.
             byte[] data;
@@ -860,10 +860,10 @@ namespace ElneRa.Measuring.ViewModels
             // because Windows file names cannot contain them, so 10:15:30 becomes 101530.
             string imageName = dir.FullName + "~BOLT~" + BoltInView.BoltDisplayName + "~" + BoltInView.Tag + "~" + DateTimeOffset.Now.ToString("s").Replace(":", "") + ".jpg";
             image.Save(imageName);
-            var c = _projectsService.GetProjectGroupFromReference(BoltInView.ParentGroupReference);
+            var projectGroup = _projectsService.GetProjectGroupFromReference(BoltInView.ParentGroupReference);
             // The image path is recorded on the bolt's group. The project is versioned and saved
             // only if it can be found.
-            c.DocumentationImages.Add(imageName);
+            projectGroup.DocumentationImages.Add(imageName);
             VideoFrame = null;
             DoingCapture = false;
 

@@ -87,7 +87,7 @@ namespace ElneRa.Measuring.ViewModels
         {
             // Reset first so that only the failing branches below turn the warning on.
             ShowWarning = false;
-            ObservableCollection<Bolt> measureringViewBolts = parameters.GetValue<ObservableCollection<Bolt>>("MeasureringViewBolts");
+            ObservableCollection<Bolt> measuringViewBolts = parameters.GetValue<ObservableCollection<Bolt>>("MeasureringViewBolts");
             CaptureResult captureOutsideResult = parameters.GetValue<CaptureResult>("CaptureOutSideThreshold");
             // A capture outside its threshold takes priority. The group analysis is skipped, and
             // if both flags are set, the above-maximum message wins.
@@ -109,8 +109,8 @@ namespace ElneRa.Measuring.ViewModels
 
             // The group is taken from the first bolt, so all bolts are expected to share one
             // ParentGroupReference. An empty collection makes First throw.
-            ProjectGroup projectGroup = _projectsService.GetProjectGroupFromReference(measureringViewBolts.First().ParentGroupReference);
-            BoltTensionResult boltTensionResult = _boltAlertService.AnalyseBoltTension(projectGroup.MaxPretensionForce, projectGroup.MinPretensionForce, projectGroup.MinCharacteristicPretensionForce, projectGroup.SpringConstant, measureringViewBolts);
+            ProjectGroup projectGroup = _projectsService.GetProjectGroupFromReference(measuringViewBolts.First().ParentGroupReference);
+            BoltTensionResult boltTensionResult = _boltAlertService.AnalyseBoltTension(projectGroup.MaxPretensionForce, projectGroup.MinPretensionForce, projectGroup.MinCharacteristicPretensionForce, projectGroup.SpringConstant, measuringViewBolts);
             // The group is OK only when no bolt is outside its limits and the characteristic
             // pretension passes.
             if (boltTensionResult.BoltAboveMax == 0 && boltTensionResult.BoltBelowMin == 0 && boltTensionResult.CharPretensionIsOk)
