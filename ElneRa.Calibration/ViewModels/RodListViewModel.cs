@@ -1,4 +1,4 @@
-using ElneRa.Calibration.Navigration;
+using ElneRa.Calibration.Navigation;
 using ElneRa.Core;
 using ElneRa.Core.Components;
 using ElneRa.Core.Events;

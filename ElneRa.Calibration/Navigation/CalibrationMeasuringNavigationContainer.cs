@@ -3,7 +3,7 @@ using ElneRa.Core.Models;
 using ElneRa.Core.Models.Calibration;
 using Prism.Mvvm;
 
-namespace ElneRa.Calibration.Navigration
+namespace ElneRa.Calibration.Navigation
 {
     /// <summary>
     /// Payload for the measuring steps: the code to measure, its approximate and reference lengths,
