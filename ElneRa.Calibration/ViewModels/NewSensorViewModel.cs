@@ -1,3 +1,4 @@
+using ElneRa.Calibration.Navigation;
 using ElneRa.Core;
 using ElneRa.Core.Events;
 using ElneRa.Core.Models;

@@ -1,6 +1,7 @@
 using ElneRa.Core.Models;
+using ElneRa.Core.Models.Calibration;
 
-namespace ElneRa.Core.Models.Calibration
+namespace ElneRa.Calibration.Navigation
 {
     /// <summary>
     /// Navigation payload for the rod screens; EditSensor stays false unless the caller sets it.
