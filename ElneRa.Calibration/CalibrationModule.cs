@@ -34,7 +34,7 @@ namespace ElneRa.Calibration
             containerRegistry.RegisterForNavigation<RemoveRodDialog, RemoveRodDialogViewModel>();
             containerRegistry.RegisterForNavigation<CalibrationCaptureView, CalibrationCaptureViewModel>();
             containerRegistry.RegisterForNavigation<ScanTagModal, ScanTagModalViewModel>();
-            containerRegistry.RegisterForNavigation<PreMesurmentGuideView, PreMesurmentGuideViewModel>();
+            containerRegistry.RegisterForNavigation<PreMeasurementGuideView, PreMeasurementGuideViewModel>();
             containerRegistry.RegisterForNavigation<PostCalibrationView, PostCalibrationViewModel>();
             containerRegistry.RegisterForNavigation<ProcessingCalibrationView, ProcessingCalibrationViewModel>();
         }

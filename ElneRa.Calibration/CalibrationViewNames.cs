@@ -10,7 +10,7 @@ namespace ElneRa.Calibration
         public const string NewSensorView = "NewSensorView";
         public const string AddRodView = "AddRodView";
         public const string NewRodView = "NewRodView";
-        public const string PreMesurmentGuideView = "PreMesurmentGuideView";
+        public const string PreMeasurementGuideView = "PreMeasurementGuideView";
         public const string PostCalibrationView = "PostCalibrationView";
         public const string ProcessingCalibrationView = "ProcessingCalibrationView";
         public const string CalibrationScanTagView = "CalibrationScanTagView";

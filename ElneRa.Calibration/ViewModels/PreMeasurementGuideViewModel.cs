@@ -7,7 +7,7 @@ using System;
 
 namespace ElneRa.Calibration.ViewModels
 {
-    public class PreMesurmentGuideViewModel : ViewModelBase
+    public class PreMeasurementGuideViewModel : ViewModelBase
     {
         /// <summary>
         /// Callback taken from the navigation payload. It may be null, and it runs only from
@@ -15,7 +15,7 @@ namespace ElneRa.Calibration.ViewModels
         /// </summary>
         public Action Function;
 
-        public PreMesurmentGuideViewModel(IApplicationCommands applicationCommands) : base(applicationCommands)
+        public PreMeasurementGuideViewModel(IApplicationCommands applicationCommands) : base(applicationCommands)
         {
         }
 
