@@ -27,7 +27,7 @@ namespace ElneRa.Calibration
             containerRegistry.RegisterForNavigation<CalibrationView, CalibrationViewModel>();
             containerRegistry.RegisterForNavigation<SensorInfoView, SensorInfoViewModel>();
             containerRegistry.RegisterForNavigation<SensorListView, SensorListViewModel>();
-            containerRegistry.RegisterForNavigation<RemoveSensorDialog, RemoveSensoreDialogViewModel>();
+            containerRegistry.RegisterForNavigation<RemoveSensorDialog, RemoveSensorDialogViewModel>();
             containerRegistry.RegisterForNavigation<RodListView, RodListViewModel>();
             containerRegistry.RegisterForNavigation<NewRodView, NewRodViewModel>();
             containerRegistry.RegisterForNavigation<NewSensorView, NewSensorViewModel>();

@@ -13,7 +13,7 @@ namespace ElneRa.Calibration.ViewModels
     /// Dialog asking why a sensor is removed. OK returns the chosen reason and the free text, and
     /// Cancel returns nothing.
     /// </summary>
-    class RemoveSensoreDialogViewModel : BindableBase, IDialogAware
+    class RemoveSensorDialogViewModel : BindableBase, IDialogAware
     {
 
         public DelegateCommand RemoveCommand => new DelegateCommand(RaiseRemoveCommand);
