@@ -419,10 +419,10 @@ namespace ElneRa.Calibration.ViewModels
             set => SetProperty(ref _ReferenceCapture, value);
         }
         /// <summary>
-        /// Only the selected branch is evaluated, so a null ReferenceMesurment during a reference
+        /// Only the selected branch is evaluated, so a null ReferenceMeasurement during a reference
         /// capture is never dereferenced.
         /// </summary>
-        private double Offset => ReferenceCapture ? 0 : ReferenceMesurment.Length;
+        private double Offset => ReferenceCapture ? 0 : ReferenceMeasurement.Length;
 
         public Brush BarColor
         {
@@ -430,7 +430,7 @@ namespace ElneRa.Calibration.ViewModels
             set => SetProperty(ref _barColor, value);
         }
 
-        public MeasuringResult ReferenceMesurment { get; set; }
+        public MeasuringResult ReferenceMeasurement { get; set; }
 
         public CalibrationCaptureViewModel(
             IApplicationCommands applicationCommands,
@@ -512,7 +512,7 @@ namespace ElneRa.Calibration.ViewModels
         {
             try
             {
-                _max2Thread = new Max2Thread(ReferenceMesurment?.ReferenceGraph, PlotLength, ProductSettings.MaterialType, _max2Serial, _settingsService.Unit, 0);
+                _max2Thread = new Max2Thread(ReferenceMeasurement?.ReferenceGraph, PlotLength, ProductSettings.MaterialType, _max2Serial, _settingsService.Unit, 0);
                 _eventAggregator.GetEvent<ActiveSensorEvent>().Publish(ActiveSensorEventType.CalmpNoActive);
                 _max2Thread.ProgressChanged += UpdateFromMax2;
                 _max2Thread.RunWorkerCompleted += Max2ThreadCompleted;
@@ -785,7 +785,7 @@ namespace ElneRa.Calibration.ViewModels
                 // earlier session.
                 _captureResult = new CaptureResult();
 
-                ReferenceMesurment = container.Measurement;
+                ReferenceMeasurement = container.Measurement;
                 ApxLength = container.ApxLength;
                 // Seeds the plot position with the approximate length until the first reading
                 // arrives.

@@ -64,7 +64,7 @@ namespace ElneRa.Calibration.ViewModels
 
         public DelegateCommand BackCommand => new(RaiseCancelCommand);
         public DelegateCommand SaveCommand => new(RaiseSaveCommand);
-        public DelegateCommand MesureRodCommand => new(RaiseMesureRodCommand);
+        public DelegateCommand MeasureRodCommand => new(RaiseMeasureRodCommand);
         /// <summary>
         /// Toggles the extra info panel. Exit resets it.
         /// </summary>
@@ -99,7 +99,7 @@ namespace ElneRa.Calibration.ViewModels
 
         }
 
-        private void RaiseMesureRodCommand()
+        private void RaiseMeasureRodCommand()
         {
             // Publishes the tag and serial number to whoever subscribes, then leaves without
             // adding the rod to the service.

@@ -73,7 +73,7 @@ namespace ElneRa.Calibration.ViewModels
 			Rods = _calibrationService.Rods;
 
 			_eventAggregator.GetEvent<UpdateSettingsEvent>().Subscribe(UpdateSettingsEvent);
-			_eventAggregator.GetEvent<TagSerialNumberReceivedEvent>().Subscribe(MesureRodEvent);
+			_eventAggregator.GetEvent<TagSerialNumberReceivedEvent>().Subscribe(MeasureRodEvent);
 		}
 
 		private void UserAuthenticated(Identity identity)
@@ -261,7 +261,7 @@ namespace ElneRa.Calibration.ViewModels
             }
         }
 		/// <summary>
-		/// Holds the rod between MesureRodEvent and its measurement result. A second tag and serial
+		/// Holds the rod between MeasureRodEvent and its measurement result. A second tag and serial
 		/// pair arriving before the result replaces it.
 		/// </summary>
 		Rod rod;
@@ -295,7 +295,7 @@ namespace ElneRa.Calibration.ViewModels
 			}
 		}
 		
-		void MesureRodEvent(TagSerial tagSerial)
+		void MeasureRodEvent(TagSerial tagSerial)
 		{
 			// 150 is only the starting length passed to the capture view. RaiseMeasurementResult
 			// replaces it with the measured length.

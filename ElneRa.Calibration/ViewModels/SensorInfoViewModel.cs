@@ -28,6 +28,6 @@ namespace ElneRa.Calibration.ViewModels
         /// and read on Jan 20 10:00 gives 12 days. The value turns negative once expired and throws
         /// if no sensor was set.
         /// </summary>
-        public TimeSpan SensorDayeLeftValid => LastCalibratedSensor.LastCalibration.AddDays(31) - DateTime.Now;
+        public TimeSpan SensorDaysLeftValid => LastCalibratedSensor.LastCalibration.AddDays(31) - DateTime.Now;
     }
 }
