@@ -54,7 +54,7 @@ namespace ElneRa.Calibration.ViewModels
         private string _Subtitle;
         private string _Max2Message;
         private string _ClampingText;
-        private bool _showGainInfor;
+        private bool _showGainInfo;
         private bool _ShowDelayInfo;
         private bool _IsValid;
         private bool _verify;
@@ -246,8 +246,8 @@ namespace ElneRa.Calibration.ViewModels
 
         public bool ShowGainInfo
         {
-            get => _showGainInfor;
-            set => SetProperty(ref _showGainInfor, value);
+            get => _showGainInfo;
+            set => SetProperty(ref _showGainInfo, value);
         }
 
         public bool ShowWidthInfo

@@ -22,11 +22,11 @@ namespace ElneRa.Calibration.ViewModels
         private readonly IEventAggregator _eventAggregator;
         private readonly ICalibrationService _calibrationService;
         public BoltSizes BoltSizes { get; set; }
-        private ObservableCollection<Rod> _cloudSensors;
+        private ObservableCollection<Rod> _rods;
         public ObservableCollection<Rod> Rods
         {
-            get => _cloudSensors;
-            set => SetProperty(ref _cloudSensors, value);
+            get => _rods;
+            set => SetProperty(ref _rods, value);
         }
         private Rod _rod;
         public Rod Rod

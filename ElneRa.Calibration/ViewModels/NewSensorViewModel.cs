@@ -24,11 +24,11 @@ namespace ElneRa.Calibration.ViewModels
         private readonly ICalibrationService _calibrationService;
         public SensorSize SensorSize { get; set; }
         public SensorFrequency SensorFrequency { get; set; }
-        private ObservableCollection<Sensor> _cloudSensor;
+        private ObservableCollection<Sensor> _sensors;
         public ObservableCollection<Sensor> Sensors
         {
-            get => _cloudSensor;
-            set => SetProperty(ref _cloudSensor, value);
+            get => _sensors;
+            set => SetProperty(ref _sensors, value);
         }
         private Sensor _sensor;
         public Sensor Sensor

@@ -132,7 +132,7 @@ namespace ElneRa.Calibration.ViewModels
                 case ScanTagModalEventEnum.Show:
                     break;
                 case ScanTagModalEventEnum.Change:
-                    UpdateTextFromCanTagModalContainer(scanTagModalContainer);
+                    UpdateTextFromScanTagModalContainer(scanTagModalContainer);
                     break;
                 case ScanTagModalEventEnum.Error:
                     // Only the message changes; the token stays, so the next tag is still handled.
@@ -145,7 +145,7 @@ namespace ElneRa.Calibration.ViewModels
             }
         }
 
-        private void UpdateTextFromCanTagModalContainer(ScanTagModalContainer payload)
+        private void UpdateTextFromScanTagModalContainer(ScanTagModalContainer payload)
         {
             // An empty or null title keeps the previous one. Error title, error message, callback
             // and button text are always overwritten, so a null clears them.

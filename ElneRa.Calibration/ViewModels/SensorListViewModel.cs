@@ -32,7 +32,7 @@ namespace ElneRa.Calibration.ViewModels
         private bool _showAddSensor;
         private Sensor _selectedSensor;
         private Sensor _activeSensor;
-        private ObservableCollection<Sensor> _sensor;
+        private ObservableCollection<Sensor> _sensors;
         private ObservableCollection<Rod> _rods;
         private bool _showTag;
 
@@ -114,7 +114,7 @@ namespace ElneRa.Calibration.ViewModels
         public bool SensorSelected { get => _sensorSelected; set => SetProperty(ref _sensorSelected, value); }
         public Sensor SelectedSensor { get => _selectedSensor; set => SetProperty(ref _selectedSensor, value); }
         public Sensor ActiveSensor { get => _activeSensor; set => SetProperty(ref _activeSensor, value); }
-        public ObservableCollection<Sensor> Sensors { get => _sensor; set => SetProperty(ref _sensor, value); }
+        public ObservableCollection<Sensor> Sensors { get => _sensors; set => SetProperty(ref _sensors, value); }
         public ObservableCollection<Rod> Rods { get => _rods; set => SetProperty(ref _rods, value); }
         /// <summary>
         /// SelectedSensor is passed as it is; the dialog gets null when nothing is selected.
