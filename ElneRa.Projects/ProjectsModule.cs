@@ -37,9 +37,7 @@ namespace ElneRa.Projects
             // ExitProject is registered for the dialog service. The delete, error, info and import
             // views below are registered for navigation.
             containerRegistry.RegisterDialog<ExitProject, ExitProjectViewModal>();
-            // This view model is declared in the Measuring namespace, so it has to be qualified
-            // here.
-            containerRegistry.RegisterForNavigation<DeleteProjectDialog, Measuring.ViewModels.DeleteProjectDialogViewModel>();
+            containerRegistry.RegisterForNavigation<DeleteProjectDialog, DeleteProjectDialogViewModel>();
             containerRegistry.RegisterForNavigation<DeleteGroupDialog, ViewModels.DeleteGroupDialogViewModel>();
             containerRegistry.RegisterForNavigation<ErrorDialog, ViewModels.ErrorDialogViewModel>();
             containerRegistry.RegisterForNavigation<InfoDialog, ViewModels.InfoDialogViewModel>();

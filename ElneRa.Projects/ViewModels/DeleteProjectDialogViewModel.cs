@@ -1,4 +1,4 @@
-namespace ElneRa.Measuring.ViewModels
+namespace ElneRa.Projects.ViewModels
 {
     using Prism.Commands;
     using Prism.Mvvm;
