@@ -36,7 +36,7 @@ namespace ElneRa.Projects
             containerRegistry.RegisterForNavigation<DocumentationView, DocumentationViewModel>();
             // ExitProject is registered for the dialog service. The delete, error, info and import
             // views below are registered for navigation.
-            containerRegistry.RegisterDialog<ExitProject, ExitProjectViewModal>();
+            containerRegistry.RegisterDialog<ExitProject, ExitProjectViewModel>();
             containerRegistry.RegisterForNavigation<DeleteProjectDialog, DeleteProjectDialogViewModel>();
             containerRegistry.RegisterForNavigation<DeleteGroupDialog, ViewModels.DeleteGroupDialogViewModel>();
             containerRegistry.RegisterForNavigation<ErrorDialog, ViewModels.ErrorDialogViewModel>();

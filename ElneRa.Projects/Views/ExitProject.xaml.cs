@@ -9,7 +9,7 @@ namespace ElneRa.Projects.Views
     public partial class ExitProject : UserControl
     {
         /// <summary>
-        /// Paired with ExitProjectViewModal through the dialog registration in ProjectsModule.
+        /// Paired with ExitProjectViewModel through the dialog registration in ProjectsModule.
         /// </summary>
         public ExitProject()
         {

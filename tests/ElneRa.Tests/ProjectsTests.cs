@@ -70,7 +70,7 @@ namespace ElneRa.Tests
         [Fact]
         public void ExitPromptLeavesOnlyOnLeave()
         {
-            var prompt = new ExitProjectViewModal();
+            var prompt = new ExitProjectViewModel();
             var results = new System.Collections.Generic.List<ButtonResult>();
             prompt.RequestClose += r => results.Add(r.Result);
 

@@ -4,7 +4,7 @@ using System;
 
 namespace ElneRa.Projects.ViewModels
 {
-  public class ExitProjectViewModal : Prism.Mvvm.BindableBase, IDialogAware
+  public class ExitProjectViewModel : Prism.Mvvm.BindableBase, IDialogAware
   {
     public DelegateCommand LeaveCommand => new DelegateCommand(RaiseLeaveCommand);
     public DelegateCommand CancelCommand => new DelegateCommand(RaiseCancelCommand);
