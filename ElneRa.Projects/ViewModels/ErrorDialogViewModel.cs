@@ -6,7 +6,7 @@ namespace ElneRa.Projects.ViewModels
 {
   class ErrorDialogViewModel : Prism.Mvvm.BindableBase, IDialogAware
   {
-    private string text1;
+    private string text;
 
     public bool CanCloseDialog() => true;
 
@@ -26,7 +26,7 @@ namespace ElneRa.Projects.ViewModels
       RequestClose?.Invoke(new DialogResult(ButtonResult.OK));
     }
     public string Title { get; }
-    public string Text { get => text1; set => SetProperty(ref text1, value); }
+    public string Text { get => text; set => SetProperty(ref text, value); }
     public event Action<IDialogResult> RequestClose;
   }
 }
