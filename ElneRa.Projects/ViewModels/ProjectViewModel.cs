@@ -427,10 +427,10 @@ namespace ElneRa.Projects.ViewModels
 			}
 
             // Runs on a thread-pool thread so network calls do not hold up navigation.
-            ThreadPool.QueueUserWorkItem(new WaitCallback(ExamineDocumentationPnGroups));
+            ThreadPool.QueueUserWorkItem(new WaitCallback(ExamineDocumentationOnGroups));
 		}
 
-        private void ExamineDocumentationPnGroups(object state)
+        private void ExamineDocumentationOnGroups(object state)
         {
             // Without a connection, no server images are fetched.
             if (ConnectivityService.DoWeHaveInternetConnection(1000) )
