@@ -49,7 +49,7 @@ namespace ElneRa.Projects.ViewModels
 			set => SetProperty(ref this._SelectedProject, value);
 		}
 
-		public Group _importedGroup { get; set; }
+		public Group ImportedGroup { get; set; }
 
 		public ImportSm2ViewModel(IApplicationCommands applicationCommands, IProjectsService projectsService) :
 			base(applicationCommands)
@@ -81,7 +81,7 @@ namespace ElneRa.Projects.ViewModels
 			// ProjectViewModel sees ImportGroup set, so it enters import mode and forces CanEdit
 			// to true.
 			var payload = new ProjectViewNavigationContainer(SelectedProject, false, "ProjectsView")
-			{ImportGroup = _importedGroup};
+			{ImportGroup = ImportedGroup};
 			ApplicationCommands.PopUpCommand.Execute(new Tuple<string, INavigationPayload>("ProjectView",payload));
 		}
 
@@ -93,7 +93,7 @@ namespace ElneRa.Projects.ViewModels
 
 		private void RaiseAddNewProjectCommand()
 		{
-			var newProject = new Project(_importedGroup.nameLog)
+			var newProject = new Project(ImportedGroup.nameLog)
 			{
 				Id = Guid.NewGuid()
 			};
@@ -116,7 +116,7 @@ namespace ElneRa.Projects.ViewModels
 
 			// Parsed bolts take the new group's Id and the project's Id, so they belong to this
 			// one level.
-			IEnumerable<Bolt> importedBolts = _importedGroup.Parse(newHieracyGroup.Id, newProject.Id);
+			IEnumerable<Bolt> importedBolts = ImportedGroup.Parse(newHieracyGroup.Id, newProject.Id);
 			var boltContainer = new BoltViewContainer()
 			{
 				ProjectGroup = newHieracyGroup,
@@ -143,9 +143,9 @@ namespace ElneRa.Projects.ViewModels
 		{
 			base.OnNavigatedTo(navigationContext);
 			// The payload must be a Group, because Title reads its nameLog directly.
-			_importedGroup = navigationContext.Parameters[NavigationParameterNames.Payload] as Group;
+			ImportedGroup = navigationContext.Parameters[NavigationParameterNames.Payload] as Group;
 
-			Title = _importedGroup.nameLog;
+			Title = ImportedGroup.nameLog;
 
 			// Each visit starts by offering the new-or-existing choice again.
 			AddingToExisting = false;
