@@ -102,7 +102,7 @@ namespace ElneRa.Projects.ViewModels
 			// exists in the project list even if the bolts view is left.
 			newProject.Saved = true;
 
-			var newHieracyGroup = new ProjectGroup
+			var newHierarchyGroup = new ProjectGroup
 			{
 				LevelName = "Level 1",
 				SaveComment = "Imported group",
@@ -110,16 +110,16 @@ namespace ElneRa.Projects.ViewModels
 				ProjectReference = newProject.Id,
 				Sm2Import = true
 			};
-			newHieracyGroup.UpdateModifiedDate();
+			newHierarchyGroup.UpdateModifiedDate();
 
-			newProject.MainGroups.Add(newHieracyGroup);
+			newProject.MainGroups.Add(newHierarchyGroup);
 
 			// Parsed bolts take the new group's Id and the project's Id, so they belong to this
 			// one level.
-			IEnumerable<Bolt> importedBolts = ImportedGroup.Parse(newHieracyGroup.Id, newProject.Id);
+			IEnumerable<Bolt> importedBolts = ImportedGroup.Parse(newHierarchyGroup.Id, newProject.Id);
 			var boltContainer = new BoltViewContainer()
 			{
-				ProjectGroup = newHieracyGroup,
+				ProjectGroup = newHierarchyGroup,
                 AddMultiple = false,
                 ReturnIsPopUp = false,
                 SM2ImportBolts  = importedBolts
