@@ -211,18 +211,18 @@ namespace ElneRa.Projects.ViewModels
                 json = json.Replace(id.ToString(), Guid.NewGuid().ToString());
             }
 
-            var ng = JsonConvert.DeserializeObject<Project>(json);
+            var copy = JsonConvert.DeserializeObject<Project>(json);
             // The current short date and time are appended so the copy's name differs from its
             // source.
-            ng.ProjectName = $"{ng.ProjectName} {DateTime.Now.ToString("g")}";
+            copy.ProjectName = $"{copy.ProjectName} {DateTime.Now.ToString("g")}";
             //delete bolt readings
-            foreach (var item in ng.BoltDescendants)
+            foreach (var item in copy.BoltDescendants)
             {
                 // The copy keeps its structure and tags but none of the readings.
                 item.DeleteData();
             }
 
-            _projectsService.Projects.Add(ng);
+            _projectsService.Projects.Add(copy);
             _projectsService.SaveAll();
         }
 
@@ -262,10 +262,10 @@ namespace ElneRa.Projects.ViewModels
             else
             {
                 var jsonText = File.ReadAllText(openFileDialog.FileName);
-                var projectGroup = JsonConvert.DeserializeObject<Project>(jsonText);
+                var project = JsonConvert.DeserializeObject<Project>(jsonText);
                 // Only the top-level Id is checked. A match rejects the whole file and leaves the
                 // list unchanged.
-                if (_projectsService.GetProjectFromId(projectGroup.Id) != null)
+                if (_projectsService.GetProjectFromId(project.Id) != null)
                 {
                     DialogParameters parameters = new DialogParameters();
                     parameters.Add("Text", "Can't import because a project with this ID already exists");
@@ -273,7 +273,7 @@ namespace ElneRa.Projects.ViewModels
                     return;
                 }
 
-                _projectsService.Projects.Add(projectGroup);
+                _projectsService.Projects.Add(project);
                 _projectsService.SaveAll();
             }
         }
