@@ -22,14 +22,12 @@ namespace ElneRa.Projects.ViewModels
 
         private void RaiseCancelCommand()
         {
-            var btnResult = ButtonResult.Cancel;
-            RequestClose?.Invoke(new DialogResult(btnResult));
+            RequestClose?.Invoke(new DialogResult(ButtonResult.Cancel));
         }
 
         private void RaiseDeleteCommand()
         {
-            var btnResult = ButtonResult.OK;
-            RequestClose?.Invoke(new DialogResult(btnResult));
+            RequestClose?.Invoke(new DialogResult(ButtonResult.OK));
         }
 
         public bool CanCloseDialog() => true;
