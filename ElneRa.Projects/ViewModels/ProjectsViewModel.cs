@@ -76,7 +76,7 @@ namespace ElneRa.Projects.ViewModels
         public DelegateCommand DeleteProjectCommand => new DelegateCommand(RaiseDeleteProjectCommand);
         public DelegateCommand DuplicateProjectCommand => new DelegateCommand(RaiseDuplicateProjectCommand);
         public DelegateCommand AddFromQRCode => new DelegateCommand(RaiseAddFromQRCode);
-        public DelegateCommand ExitQr => new DelegateCommand(ExtQrCommand);
+        public DelegateCommand ExitQr => new DelegateCommand(RaiseExitQrCommand);
         public DelegateCommand BackCommand => new DelegateCommand(RaiseBackCommand);
         public DelegateCommand<string> CreateReportCommand => new DelegateCommand<string>(RaiseReportCommand);
 
@@ -294,7 +294,7 @@ namespace ElneRa.Projects.ViewModels
             GoHome();
         }
 
-        private void ExtQrCommand()
+        private void RaiseExitQrCommand()
         {
             // A running camera calls StopQRScanning itself once stopped.
             _cameraService.Stop();
