@@ -64,12 +64,12 @@ namespace ElneRa.Core.Services
         /// Activation from a tag archive. The password is checked before the archive is opened, and
         /// nothing is saved unless at least one tag is found.
         /// </summary>
-        public bool LoadAndVerifyTagFile(string zipFileName, string txt)
+        public bool LoadAndVerifyTagFile(string zipFileName, string password)
         {
             var allowedTags = new List<string>();
 
             StartupData toSave;
-            if (txt != Key)
+            if (password != Key)
             {
                 Logger.Log("Could not LoadAndVerifyTagFile because key was wrong");
                 return false;
@@ -107,19 +107,19 @@ namespace ElneRa.Core.Services
                                 // The result of each spreadsheet will be created in the result.Tables
                                 var result = reader.AsDataSet(conf);
 
-                                foreach (DataTable de in result.Tables)
+                                foreach (DataTable table in result.Tables)
                                 {
-                                    foreach (DataRow row in de.Rows)
+                                    foreach (DataRow row in table.Rows)
                                     {
                                         foreach (var item in row.ItemArray)
                                         {
-                                            var txt1 = item.ToString();
+                                            var cellText = item.ToString();
                                             // A cell counts as a tag only when its text is longer
                                             // than 10 characters. Shorter cells and empty cells,
                                             // which read as "", are ignored.
-                                            if (txt1.Length > 10)
+                                            if (cellText.Length > 10)
                                             {
-                                                allowedTags.Add(txt1);
+                                                allowedTags.Add(cellText);
                                             }
                                         }
                                     }
@@ -142,7 +142,7 @@ namespace ElneRa.Core.Services
             if (allowedTags.Count == 0)
                 return false;
 
-            toSave = new StartupData {Key = txt, DeviceId = DeviceId(), AllowAll = false, AllowedTags = allowedTags};
+            toSave = new StartupData {Key = password, DeviceId = DeviceId(), AllowAll = false, AllowedTags = allowedTags};
 
             // Save overwrites any earlier startup file, so an allow-all activation is replaced by
             // this tag list.
@@ -153,12 +153,12 @@ namespace ElneRa.Core.Services
             return true;
         }
 
-        public bool CheckPassword(string txt)
+        public bool CheckPassword(string password)
         {
-            if (txt == Key)
+            if (password == Key)
             {
                 // The password route stores no tag list. AllowAll alone grants every tag.
-                var toSave = new StartupData { Key = txt, DeviceId = DeviceId(),AllowAll = true};
+                var toSave = new StartupData { Key = password, DeviceId = DeviceId(),AllowAll = true};
                 Save(fileName, toSave, Key);
                 HasAllTags = true;
                 return true;

@@ -11,7 +11,7 @@ namespace ElneRa.Core.Services
         /// Takes a file name and a text value, and returns whether the tag file loaded and
         /// verified.
         /// </summary>
-        bool LoadAndVerifyTagFile(string fileDialogFileName, string txt);
-        bool CheckPassword(string txt);
+        bool LoadAndVerifyTagFile(string fileDialogFileName, string password);
+        bool CheckPassword(string password);
     }
 }
