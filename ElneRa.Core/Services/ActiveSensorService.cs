@@ -29,8 +29,8 @@ namespace ElneRa.Core.Services
         private readonly ILogger<ActiveSensorService> _logger;
         private CurrentSensor _activeSensor;
         private Sensor _calibrationSensor;
-        private bool _validBoltSelcted = false;
-        private BoltSizes _mesuringBoltSelected = BoltSizes.NotSelected;
+        private bool _validBoltSelected = false;
+        private BoltSizes _measuringBoltSelected = BoltSizes.NotSelected;
 
         public CurrentSensor ActiveSensor
         {
@@ -52,15 +52,15 @@ namespace ElneRa.Core.Services
 
         }
         public bool ValidBoltSelected { 
-            get => _validBoltSelcted; 
+            get => _validBoltSelected; 
 
-            set => SetProperty(ref _validBoltSelcted, value);
+            set => SetProperty(ref _validBoltSelected, value);
         }
 
-        public BoltSizes MesuringBoltSelected { 
-            get => _mesuringBoltSelected;
+        public BoltSizes MeasuringBoltSelected { 
+            get => _measuringBoltSelected;
 
-            set => SetProperty(ref _mesuringBoltSelected, value);
+            set => SetProperty(ref _measuringBoltSelected, value);
         }
 
         public ActiveSensorService(ICalibrationService calibrationService, IEventAggregator eventAggregator, ISettingsService settingsService, IMax2Serial max2Serial, ILogger<ActiveSensorService> logger)
@@ -148,9 +148,9 @@ namespace ElneRa.Core.Services
             
             var expires = sensor.LastCalibration.AddDays(_settingsService.CalibrationValidity);
             // Expired sensors are refused before anything is changed or saved.
-            if (sensor.LastCalibration.AddDays(_settingsService.CalibrationValidity) < DateTime.UtcNow)
+            if (expires < DateTime.UtcNow)
             {
-                return ActiveSensorResponse.CalibationToOld;
+                return ActiveSensorResponse.CalibrationTooOld;
             }
 
             ActiveSensor = new CurrentSensor(sensor);
@@ -167,7 +167,7 @@ namespace ElneRa.Core.Services
         {
             ActiveSensor = null;
             // With no sensor there is nothing to match, so the bolt selection is reset too.
-            MesuringBoltSelected = BoltSizes.NotSelected;
+            MeasuringBoltSelected = BoltSizes.NotSelected;
             _eventAggregator.GetEvent<ActiveSensorEvent>().Publish(ActiveSensorEventType.ValidateBoltSize);
 
             SaveActiveSensor();
@@ -212,7 +212,7 @@ namespace ElneRa.Core.Services
 
         public bool ValidateSensorSize(BoltSizes boltSizes)
         {
-            MesuringBoltSelected = boltSizes;
+            MeasuringBoltSelected = boltSizes;
 
             return ValidateSensorSize();
         }
@@ -222,7 +222,7 @@ namespace ElneRa.Core.Services
 
             // With no bolt chosen there is nothing to check, so the result is true and
             // ValidBoltSelected is left unchanged.
-            if (MesuringBoltSelected == BoltSizes.NotSelected)
+            if (MeasuringBoltSelected == BoltSizes.NotSelected)
             {
                 return true;
             }
@@ -235,7 +235,7 @@ namespace ElneRa.Core.Services
             {
                 // Groups: M12–M14 take OneEighth, M16–M20 ThreeEighths, M22–M48 OneHalf, M52–M100
                 // ThreeFourths; this must match CorrectSensorSize.
-                switch (MesuringBoltSelected)
+                switch (MeasuringBoltSelected)
                 {
                     case BoltSizes.NotSelected:
                         ValidBoltSelected = false;
@@ -282,7 +282,7 @@ namespace ElneRa.Core.Services
         /// </summary>
         public SensorSize CorrectSensorSize()
         {
-            switch (MesuringBoltSelected)
+            switch (MeasuringBoltSelected)
             {
                 case BoltSizes.M12:
                 case BoltSizes.M14:

@@ -10,13 +10,13 @@ public interface IActiveSensorService
     {
         CurrentSensor ActiveSensor { get; set; }
         Models.Calibration.Sensor CalibrationSensor { get; set; }
-        BoltSizes MesuringBoltSelected { get; set; }
+        BoltSizes MeasuringBoltSelected { get; set; }
         bool ValidBoltSelected { get; set; }
 
         void Initialize();
 
         /// <summary>
-        /// The outcome is returned as Set, NotFound or CalibationToOld rather than as a bool.
+        /// The outcome is returned as Set, NotFound or CalibrationTooOld rather than as a bool.
         /// </summary>
         ActiveSensorResponse SetActiveSensor(string tag);
 
@@ -46,6 +46,6 @@ namespace ElneRa.Core.Models
     {
         Set,
         NotFound,
-        CalibationToOld
+        CalibrationTooOld
     }
 }
