@@ -52,7 +52,7 @@ namespace ElneRa.Core.Repositories
             var fileinfo = new FileInfo(DefaultPath(fileName));
             if (fileinfo.Exists)
             {
-                _rods = GetZipedObject<ObservableCollection<Rod>>(fileName, Key);
+                _rods = GetZippedObject<ObservableCollection<Rod>>(fileName, Key);
             }
             else
             {
@@ -123,7 +123,7 @@ namespace ElneRa.Core.Repositories
             var fileinfo = new FileInfo(DefaultPath(fileNameCloud));
             if (fileinfo.Exists)
             {
-                _cloudRods = GetZipedObject<ObservableCollection<Rod>>(fileNameCloud, KeyCloud);
+                _cloudRods = GetZippedObject<ObservableCollection<Rod>>(fileNameCloud, KeyCloud);
             }
             else
             {

@@ -83,7 +83,7 @@ namespace ElneRa.Core.Repositories
             var fileinfo = new FileInfo(DefaultPath(fileNameCloud));
             if (fileinfo.Exists)
             {
-                CloudCalibrations = GetZipedObject<ObservableCollection<SystemCalibration>>(fileNameCloud, KeyCloud);
+                CloudCalibrations = GetZippedObject<ObservableCollection<SystemCalibration>>(fileNameCloud, KeyCloud);
             }
             else
             {

@@ -118,7 +118,7 @@ namespace ElneRa.Core.Services
 			if (_bolts.Count > 0) return _bolts;
 			if (new System.IO.FileInfo(DefaultPath(fileName)).Exists)
 			{
-				_bolts = GetZipedObject<ObservableCollection<Bolt>>(fileName, Key);
+				_bolts = GetZippedObject<ObservableCollection<Bolt>>(fileName, Key);
 			}
 			else
 			{
@@ -127,7 +127,7 @@ namespace ElneRa.Core.Services
 
 			if (new System.IO.FileInfo(DefaultPath(fileNameArchived)).Exists)
 			{
-				_boltsArchived = GetZipedObject<ObservableCollection<Bolt>>(fileNameArchived, Key);
+				_boltsArchived = GetZippedObject<ObservableCollection<Bolt>>(fileNameArchived, Key);
 			}
 			else
 			{

@@ -23,7 +23,7 @@ namespace ElneRa.Core.Services
 
 			if (new System.IO.FileInfo(DefaultPath(fileName)).Exists)
 			{
-				_projects = GetZipedObject<ObservableCollection<Project>>(fileName, Key);
+				_projects = GetZippedObject<ObservableCollection<Project>>(fileName, Key);
 			}
 			else
 			{

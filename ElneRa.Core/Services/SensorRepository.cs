@@ -97,7 +97,7 @@ namespace ElneRa.Core.Services
             {
                 // Replaces the collection instance, so anyone holding the earlier empty collection
                 // no longer sees later additions.
-                _sensors = GetZipedObject<ObservableCollection<Sensor>>(fileName, Key);
+                _sensors = GetZippedObject<ObservableCollection<Sensor>>(fileName, Key);
             }
             else
             {
@@ -136,7 +136,7 @@ namespace ElneRa.Core.Services
             FileInfo info = new FileInfo(DefaultPath(fileName));
             if (info.Exists)
             {
-                _sensors = GetZipedObject<ObservableCollection<Sensor>>(fileName, Key);
+                _sensors = GetZippedObject<ObservableCollection<Sensor>>(fileName, Key);
             }
             else
             {

@@ -34,7 +34,7 @@ namespace ElneRa.Core.Services
 
             // The archive is decrypted with the same constant that must match its stored Key, so a
             // wrong password makes extraction throw instead of returning a mismatch.
-            var contents = GetZipedObject<StartupData>(fileName, Key);
+            var contents = GetZippedObject<StartupData>(fileName, Key);
             //now we have an object with our contents so just load
             var isValid = contents.Key == Key && contents.DeviceId == DeviceId();
             if (isValid)

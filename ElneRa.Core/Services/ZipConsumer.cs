@@ -64,7 +64,7 @@ namespace ElneRa.Core.Services
             }
         }
 
-        public T GetZipedObject<T>(string fileName, string key)
+        public T GetZippedObject<T>(string fileName, string key)
         {
             var file = new FileInfo(DefaultPath(fileName));
             // A missing file yields null for reference types. Callers that read members must check
@@ -112,8 +112,8 @@ namespace ElneRa.Core.Services
                         // The stream must be rewound after extraction, because extraction leaves
                         // it at the end and the read would otherwise return nothing.
                         stream.Position = 0;
-                        var deserializedJson = reader.ReadToEnd();
-                        System.IO.File.WriteAllText(outname,deserializedJson);
+                        var json = reader.ReadToEnd();
+                        System.IO.File.WriteAllText(outname,json);
                     }
                 }
             }

@@ -592,7 +592,7 @@ namespace ElneRa.Settings.ViewModels
             _zc = new ZipConsumer();
             // _zc must exist before this line because the SystemInfo setter saves through it. This
             // assignment therefore writes the loaded text straight back to the zip file.
-            SystemInfo = _zc.GetZipedObject<string>(FileName, Key);
+            SystemInfo = _zc.GetZippedObject<string>(FileName, Key);
 
             _settingsService = settingsService;
             _startUpService = startUpService;
