@@ -20,7 +20,7 @@ namespace ElneRa.Core.Services
         /// Returns the back end's answer, or a message saying why nothing was sent. Blocks until
         /// the upload ends.
         /// </summary>
-        public string SendDiagnosticsAsync(string version)
+        public string SendDiagnostics(string version)
         {
             var zipFile = Path.Combine(Path.GetTempPath(), $"ElneRa-diagnostics-{Guid.NewGuid():N}.zip");
             try

@@ -152,7 +152,7 @@ namespace ElneRa.Settings.ViewModels
 		private void RaiseSendDiagnostics()
 		{
 			var diagnosticsService = new DiagnosticsService();
-		    SendDiagnosticsText = diagnosticsService.SendDiagnosticsAsync(Version);
+		    SendDiagnosticsText = diagnosticsService.SendDiagnostics(Version);
 
             // The timer stops itself on its first tick, so it clears the text once, after 4
             // seconds. Each click starts its own timer.

@@ -42,7 +42,7 @@ namespace ElneRa.Tests
             File.WriteAllBytes(ProjectsFile, new byte[1234]);
             UseBackEnd(_cloud.Address);
 
-            var answer = new DiagnosticsService().SendDiagnosticsAsync("1.2.3.4");
+            var answer = new DiagnosticsService().SendDiagnostics("1.2.3.4");
 
             Assert.StartsWith("Diagnostics received", answer);
             Assert.Contains("from test-device running 1.2.3.4", answer);
@@ -55,7 +55,7 @@ namespace ElneRa.Tests
         {
             UseBackEnd(_cloud.Address + "/elsewhere");
 
-            var answer = new DiagnosticsService().SendDiagnosticsAsync("1.2.3.4");
+            var answer = new DiagnosticsService().SendDiagnostics("1.2.3.4");
 
             Assert.StartsWith("The server refused the diagnostics (404", answer);
         }
@@ -65,7 +65,7 @@ namespace ElneRa.Tests
         {
             UseBackEnd("http://127.0.0.1:1");
 
-            var answer = new DiagnosticsService().SendDiagnosticsAsync("1.2.3.4");
+            var answer = new DiagnosticsService().SendDiagnostics("1.2.3.4");
 
             Assert.StartsWith("Could not send diagnostics: ", answer);
         }
