@@ -14,6 +14,6 @@ namespace ElneRa.Core.Repositories
 
         SystemCalibration DeviceValidated(string deviceId, string userId);
 
-        SystemCalibration CreateDevice(string DeviceId);
+        SystemCalibration CreateDevice(string deviceId);
     }
 }

@@ -88,9 +88,9 @@ namespace ElneRa.Core.Repositories
             var rods = _table.ExecuteQuery(query).ToList();
 
             _cloudRods.Clear();
-            foreach (var wsdensor in rods)
+            foreach (var cloudRod in rods)
             {
-                _cloudRods.Add(wsdensor.Parse());
+                _cloudRods.Add(cloudRod.Parse());
             }
             SaveCloudLocally();
             return _cloudRods;
@@ -142,10 +142,10 @@ namespace ElneRa.Core.Repositories
         {
             // RowKey comes from SerialNumber, so a rod with an existing serial number is merged
             // into that row instead of being added.
-            CloudRod customer1 = rod.Parse(PartitionKey);
+            CloudRod cloudRod = rod.Parse(PartitionKey);
 
             // Create the InsertOrMerge table operation
-            TableOperation insertOrMergeOperation = TableOperation.InsertOrMerge(customer1);
+            TableOperation insertOrMergeOperation = TableOperation.InsertOrMerge(cloudRod);
 
             // Execute the operation.
             TableResult result = _table.Execute(insertOrMergeOperation);

@@ -103,7 +103,7 @@ namespace ElneRa.Core.Repositories
         /// </summary>
         public SystemCalibration DeviceValidated(string deviceId, string userId)
         {
-            SystemCalibration customer1 = new SystemCalibration()
+            SystemCalibration calibration = new SystemCalibration()
             {
                 PartitionKey = PartitionKey,
                 RowKey = deviceId,//dont have to be unique, but should be..
@@ -114,7 +114,7 @@ namespace ElneRa.Core.Repositories
 
             // InsertOrMerge keeps one row per device id. A repeat call overwrites CalibrationTime
             // and UserId instead of adding a row. CalibrationTime is local time here.
-            TableOperation insertOrMergeOperation = TableOperation.InsertOrMerge(customer1);
+            TableOperation insertOrMergeOperation = TableOperation.InsertOrMerge(calibration);
 
             TableResult result = _table.Execute(insertOrMergeOperation);
 
@@ -131,7 +131,7 @@ namespace ElneRa.Core.Repositories
         {
             // A new device is stamped ten years before now in UTC, with the placeholder user
             // "Initilizes".
-            SystemCalibration customer1 = new SystemCalibration()
+            SystemCalibration calibration = new SystemCalibration()
             {
                 PartitionKey = PartitionKey,
                 RowKey = deviceId,//dont have to be unique, but should be..
@@ -140,7 +140,7 @@ namespace ElneRa.Core.Repositories
             };
 
 
-            TableOperation insertOrMergeOperation = TableOperation.InsertOrMerge(customer1);
+            TableOperation insertOrMergeOperation = TableOperation.InsertOrMerge(calibration);
             TableResult result = _table.Execute(insertOrMergeOperation);
 
             return result.Result as SystemCalibration;

@@ -15,10 +15,7 @@ public interface ISensorRepository
         void SaveLocally();
 
 
-        /// <summary>
-        /// Takes a whole list, despite the singular parameter name.
-        /// </summary>
-        void UpdateCloudSensors(List<Sensor> sensor);
+        void UpdateCloudSensors(List<Sensor> sensors);
 
 
         void AddSensor(Sensor sensor);

@@ -4,10 +4,7 @@ namespace ElneRa.Core.Services
 
 public interface ISystemCalibrationService
     {
-        /// <summary>
-        /// The parameter is spelled Author; named arguments must match that casing.
-        /// </summary>
-        SystemCalibration ValidateCalibration(string Author);
+        SystemCalibration ValidateCalibration(string userId);
         SystemCalibration CurrentCalibration();
     }
 }

@@ -43,12 +43,12 @@ namespace ElneRa.Core.Services
             TableQuery<CloudSensor> query = new TableQuery<CloudSensor>();
 
             // Reads the whole table; the query has no filter.
-            var test = _table.ExecuteQuery(query).ToList();
+            var rows = _table.ExecuteQuery(query).ToList();
 
             // Cleared and refilled rather than replaced, so bindings to the returned collection
             // keep the same instance.
             _cloudSensors.Clear();
-            foreach (var item in test)
+            foreach (var item in rows)
             {
                 _cloudSensors.Add(item.Parse());
             }
@@ -70,11 +70,11 @@ namespace ElneRa.Core.Services
 
         public void AddSensorToCloud(Sensor sensor)
         {
-            var asdf = sensor.Parse(PartitionKey);
+            var cloudSensor = sensor.Parse(PartitionKey);
 
             // InsertOrMerge updates an existing row with the same keys instead of failing on a
             // duplicate.
-            TableOperation insertOrMergeOperation = TableOperation.InsertOrMerge(asdf);
+            TableOperation insertOrMergeOperation = TableOperation.InsertOrMerge(cloudSensor);
             TableResult result = _table.Execute(insertOrMergeOperation);
             var x = (result.Result as CloudSensor).Parse();
 
