@@ -70,7 +70,7 @@ namespace ElneRa.Core.Hardware
                 // settings.
                 if ((result = c_set_port_type(PortType, "COM3")) != 4)
                 {
-                    Throw($"c_set_port_type({PortType}, \"{"COM3"}\")", result);
+                    Throw($"c_set_port_type({PortType}, \"COM3\")", result);
                 }
                 if ((result = c_set_interface_type(InterfaceType)) != 0)
                 {

@@ -186,8 +186,7 @@ namespace ElneRa.Core.Hardware.Max2
             try
             {
                 var response = ReadString(command, arg);
-                var value = response.ParseAsDouble();
-                return value;
+                return response.ParseAsDouble();
             }
             catch
             {
@@ -220,7 +219,7 @@ namespace ElneRa.Core.Hardware.Max2
         public int? ReadInt(string command)
         {
             var responseStr = ReadString(command, "");
-            if(int.TryParse(responseStr, out var b)) return b;
+            if(int.TryParse(responseStr, out var value)) return value;
             return null;
         }
 
@@ -252,9 +251,9 @@ namespace ElneRa.Core.Hardware.Max2
             // The X value comes from the second comma field of the FLANK1 line, and the Y value
             // from the THRESH1 line. A missing field throws inside the try and yields null.
             var lines = Encoder.GetString(response).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-            var threshold = lines.FirstOrDefault(map => map.Contains("THRESH1"));
+            var threshold = lines.FirstOrDefault(line => line.Contains("THRESH1"));
             if (threshold == null) return null;
-            var flank = lines.FirstOrDefault(map => map.Contains("FLANK1"));
+            var flank = lines.FirstOrDefault(line => line.Contains("FLANK1"));
             if (flank == null) return null;
 
             try
@@ -282,8 +281,8 @@ namespace ElneRa.Core.Hardware.Max2
             if (response[0] != 223) { return null; }
             if (response[1] != 200) { return null; }
 
-            var a = (response[2] << 8) + response[3];
-            if (a != response.Length) { return null; }
+            var length = (response[2] << 8) + response[3];
+            if (length != response.Length) { return null; }
 
             if (!response.Checksum16()) { return null; }
 
@@ -479,17 +478,17 @@ namespace ElneRa.Core.Hardware.Max2
         /// </summary>
         public bool ConnectToMax2()
         {
-            var utt = _settingsService.Max2ComPort;
-            if (!string.IsNullOrEmpty(utt))
+            var savedPort = _settingsService.Max2ComPort;
+            if (!string.IsNullOrEmpty(savedPort))
             {
-                if (TryOpen(utt))
+                if (TryOpen(savedPort))
                 {
                     return true;
                 }
             }
 
-            var directory = SerialPort.GetPortNames();
-            foreach (var port in directory)
+            var portNames = SerialPort.GetPortNames();
+            foreach (var port in portNames)
             {
                 if (TryOpen(port))
                 {
