@@ -165,7 +165,7 @@ namespace ElneRa.Core.Services
 			//After version 2, this is never used but has to be read, it was: bolt.PulseCalibrationIsValid
 			if (version >= 2)
 			{
-				bool test2 = reader.ReadBoolean();
+				bool pulseCalibrationIsValid = reader.ReadBoolean();
 			}
 
 			var numElongations = reader.ReadInt32();

@@ -51,8 +51,7 @@ namespace ElneRa.Core.Services
 
 		public ProjectGroup GetProjectGroupContainingTag(string code)
 		{
-			var test = Projects.Select(p => p.MaingroupDescendants.SingleOrDefault(g => g.Bolts.Any(b => b.Tag == code))).Where(f => f != null);
-			return test.SingleOrDefault();
+			return Projects.Select(p => p.MaingroupDescendants.SingleOrDefault(g => g.Bolts.Any(b => b.Tag == code))).Where(f => f != null).SingleOrDefault();
 		}
 
 		public ProjectsService(IProjectsRepository projectsRepository)

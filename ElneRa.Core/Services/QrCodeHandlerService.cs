@@ -45,14 +45,14 @@ namespace ElneRa.Core.Services
 		private void AnalyzeFrame(System.Drawing.Bitmap img)
 		{
 			//Decode it with ZXing framework
-			Result reader = _barcodeReader.Decode(img);
+			Result result = _barcodeReader.Decode(img);
 
 			//If some barcode detected than get it
-			if (reader == null) return;
+			if (result == null) return;
 			// Stop camera
 			_cameraService.Stop();
 
-			ParseCode(reader.Text);
+			ParseCode(result.Text);
 		}
 
 		public void ParseCode(string barcodeResultText)
