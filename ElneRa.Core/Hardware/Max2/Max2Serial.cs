@@ -95,7 +95,7 @@ namespace ElneRa.Core.Hardware.Max2
             return Encoder.GetString(response);
         }
 
-        public bool? Command(string command, long timeout = 1000)
+        public bool? Command(string command, long timeout = Timeout)
         {
             if (Port?.IsOpen != true)
             {
