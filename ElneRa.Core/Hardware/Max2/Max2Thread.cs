@@ -117,7 +117,7 @@ namespace ElneRa.Core.Hardware.Max2
 
         public void SetGate(double gate)
         {
-            gate = gate.Range(0, 10);
+            gate = gate.Range(Ranges.GateMin, Ranges.GateMax);
             // Changes smaller than 0.01 are not sent.
             if (Math.Abs(Gate - gate) < 0.01) { return; }
 
@@ -127,7 +127,7 @@ namespace ElneRa.Core.Hardware.Max2
 
         public void SetThreshold(double threshold)
         {
-            threshold = threshold.Range(2, 20);
+            threshold = threshold.Range(Ranges.ThresholdMin, Ranges.ThresholdMax);
             if (Math.Abs(Threshold - threshold) < 0.01) { return; }
 
             Threshold = threshold;
@@ -153,7 +153,7 @@ namespace ElneRa.Core.Hardware.Max2
 
         public void SetDelay(double delay)
         {
-            delay = delay.Range(-12, 29000);
+            delay = delay.Range(Ranges.DelayMin, Ranges.DelayMax);
             if (Math.Abs(Delay - delay) < 0.01) { return; }
 
             Delay = delay;
@@ -165,7 +165,7 @@ namespace ElneRa.Core.Hardware.Max2
             // Snaps to a multiple of 7.671. For 100, 100 / 7.671 + 0.5 = 13.54, which truncates to
             // 13, giving 99.723.
             range = (int)(range / 7.671 + 0.5) * 7.671;
-            range = range.Range(7.671, 31000);
+            range = range.Range(Ranges.RangeMin, Ranges.RangeMax);
             if (Math.Abs(Range - range) < 0.01) { return; }
 
             Range = range;
@@ -174,7 +174,7 @@ namespace ElneRa.Core.Hardware.Max2
 
         public void SetGain(double gain)
         {
-            gain = gain.Range(0, 110);
+            gain = gain.Range(Ranges.GainMin, Ranges.GainMax);
 
             if (Math.Abs(Gain - gain) < 0.01) { return; }
 
