@@ -120,7 +120,7 @@ namespace ElneRa.Core.Models
                     }
 
                     // Example: M24 gives 24 / 1.6 = 15, so a thread length of 100 gives 115.
-                    double estimatedThreadEngagementLength = ((double)boltSize / 1.6);
+                    double estimatedThreadEngagementLength = boltSize / 1.6;
                     return this._threadLength + estimatedThreadEngagementLength;
                 }
 
