@@ -5,7 +5,7 @@ namespace ElneRa.Sync.Views
     public partial class SyncView : UserControl
     {
         /// <summary>
-        /// The XAML only hosts the CloudSync icon named "pulse".
+        /// The sync screen, with the CloudSync icon named "pulse"; it binds to SyncViewModel.
         /// </summary>
         public SyncView()
         {
