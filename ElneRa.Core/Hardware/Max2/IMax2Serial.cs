@@ -15,7 +15,7 @@ namespace ElneRa.Core.Hardware.Max2
         /// <summary>
         /// The timeout defaults to 1000 ms when not given.
         /// </summary>
-        bool? Command(string command, long timeout = 1000);
+        bool? Command(string command, long timeout = Max2Serial.Timeout);
         bool? Command(string command, string arg);
         bool? Command(string command, double value);
         /// <summary>

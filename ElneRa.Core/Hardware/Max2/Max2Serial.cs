@@ -29,7 +29,7 @@ namespace ElneRa.Core.Hardware.Max2
 
         private const int BaudRate = 115_200;
         private const int DataBits = 8;
-        private const int Timeout = 1000;
+        internal const int Timeout = 1000;
         private const Parity Parity = System.IO.Ports.Parity.None;
         private const StopBits StopBits = System.IO.Ports.StopBits.One;
 
